@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace Kassa
+{
+    /// <summary>
+    /// One mapping from a keyboard key, optionally with Control, to a till key, with display text,
+    /// description and the modes it applies to.
+    /// </summary>
+    public class KeyCnv
+    {
+        public Keys winKey = Keys.None;
+        public Boolean control = false;
+        public KEY.ID tillKey = KEY.ID.NONE;
+        public string Text = "";
+        public string Beschreibung = "";
+        /// <summary>
+        /// Stays null unless the caller supplies a list.
+        /// </summary>
+        public List<string> Modes = null;
+
+        public KeyCnv(Keys win, Boolean bControl, KEY.ID till, string s, string b, List<string> m)
+        {
+            control = bControl;
+            winKey = win;
+            tillKey = till;
+            Text = s;
+            Beschreibung = b;
+            Modes = m;
+        }
+    }
+}
