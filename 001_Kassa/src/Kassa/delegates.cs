@@ -1,4 +1,4 @@
-using log = Log;
+using log = Kassa.log;
 
 namespace Kassa {
     /// <summary>

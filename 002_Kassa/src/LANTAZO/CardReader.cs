@@ -201,7 +201,7 @@ namespace LANTAZO
             SCard_ReaderState[] State = new SCard_ReaderState[1];
 
             // Set Elements of the Structure
-            State[0].m_dwCurrentState = (uint)SCard.STATE.Unaware;
+            State[0].m_dwCurrentState = (uint)SCard.CARD_STATE.UNAWARE;
             State[0].m_szReader = m_strReader;
 
             // Query the current status
@@ -226,22 +226,22 @@ namespace LANTAZO
         {
             // Unknown, Unavailable and Empty each veto readiness before Present is tested, so
             // Present combined with any of them is not ready.
-            if ((state.m_dwEventState & (uint)SCard.STATE.Unknown) == (uint)SCard.STATE.Unknown)
+            if ((state.m_dwEventState & (uint)SCard.CARD_STATE.UNKNOWN) == (uint)SCard.CARD_STATE.UNKNOWN)
             {
                 return false;
             }
 
-            if ((state.m_dwEventState & (uint)SCard.STATE.Unavailable) == (uint)SCard.STATE.Unavailable)
+            if ((state.m_dwEventState & (uint)SCard.CARD_STATE.UNAVAILABLE) == (uint)SCard.CARD_STATE.UNAVAILABLE)
             {
                 return false;
             }
 
-            if ((state.m_dwEventState & (uint)SCard.STATE.Empty) == (uint)SCard.STATE.Empty)
+            if ((state.m_dwEventState & (uint)SCard.CARD_STATE.EMPTY) == (uint)SCard.CARD_STATE.EMPTY)
             {
                 return false;
             }
 
-            if ((state.m_dwEventState & (uint)SCard.STATE.Present) == (uint)SCard.STATE.Present)
+            if ((state.m_dwEventState & (uint)SCard.CARD_STATE.PRESENT) == (uint)SCard.CARD_STATE.PRESENT)
             {
                 return true;
             }
