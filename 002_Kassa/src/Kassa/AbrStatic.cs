@@ -426,7 +426,7 @@ namespace Kassa {
                 if (b.ZeileArt == Bon.Zeile.ZahlArt) {
                     // Summe der Zahlart
                     if (b.Betrag(false) != 0) {
-                        ZahlArtItem tmpZahlArtItem = new ZahlArtItem(b); ;
+                        ZahlArtItem tmpZahlArtItem = new ZahlArtItem(b, false); ;
                         // For single-receipt view barTyp is set to alle so no sum filter hides the
                         // line.
                         tmpZahlArtItem.barTyp = bEinzelbeleg ? BarTyp.alle : b.barTyp;     // Summenfilter setzen
@@ -834,6 +834,7 @@ namespace Kassa {
 
         public class DetailList_Sort : IComparer<DetailItem> {
             public Boolean bTaeglich = false;
+            public enum Sort { SPARTE, PLU, NAME, MENGE, SUMME, SPA = SPARTE }
             public Sort sort = Sort.PLU;
             public Boolean bAscending = true;
 

@@ -15,7 +15,8 @@ namespace Kassa
             TYP,
             DATUM,
             BELEG,
-            NUMMER
+            NUMMER,
+            SPA_PLU_NAME
         }
 
         public BonList_Sort(Sort _sort)
@@ -63,6 +64,10 @@ namespace Kassa
             if (sort == Sort.SPA) {
                 if (x.Sparte != y.Sparte) return x.Sparte - y.Sparte;
                 if (x.PreisEbene != y.PreisEbene) return x.PreisEbene - y.PreisEbene;
+            }
+            if (sort == Sort.SPA_PLU_NAME) {
+                if (x.Sparte != y.Sparte) return x.Sparte - y.Sparte;
+                if (x.Plu != y.Plu) return x.Plu - y.Plu;
             }
             if (sort == Sort.TYP) {
                 if (x.ZeileArt == Bon.Zeile.SpaSteuer) {

@@ -960,7 +960,7 @@ namespace Kassa
                 {
                     if (!bOhneZahlungsArt &&
                         !bVollPreis &&
-                        (exclude == ZahlArt.Keine || exclude != b.zahlArt))
+                        (exclude == ZahlArt.none || exclude != b.zahlArt))
                         nSumme -= b.Umsatz;
                 }
                 else

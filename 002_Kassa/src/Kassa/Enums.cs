@@ -2,7 +2,7 @@ namespace Kassa
 {
     /// <summary>
     /// Payment type. The values are slot numbers of BetragArr and the Index of StammZahlArt, so
-    /// they run from 0 without gaps; none (also written Keine) stands for "no payment type".
+    /// they run from 0 without gaps; none stands for "no payment type".
     /// </summary>
     public enum ZahlArt
     {
@@ -14,8 +14,7 @@ namespace Kassa
         GUTSCHEIN,
         EINLADUNG,
         RECHNUNG,
-        LIEFERSCHEIN,
-        Keine = none
+        LIEFERSCHEIN
     }
 
     /// <summary>
@@ -43,5 +42,49 @@ namespace Kassa
         Null,
         Besonders,
         NormalNachsicht
+    }
+
+    /// <summary>
+    /// Cash class of a line or payment, used to split totals into cash, non-cash, other (vouchers,
+    /// till), delivery note. alle is the filter value "any"; unbekannt the unset value.
+    /// (Department master data has its own StammSparte.BarTyp.)
+    /// </summary>
+    public enum BarTyp
+    {
+        unbekannt,
+        BAR,
+        UNBAR,
+        SONSTIGE,
+        LIEFER,
+        alle
+    }
+
+    /// <summary>
+    /// Kind of report or list a journal read is made for (AbrFilter.abrTyp); it steers the
+    /// pre-filter and the result shape in FileBon.readBonFile.
+    /// </summary>
+    public enum AbrTyp
+    {
+        ALLES,
+        BONLIST,
+        EINZELBON,
+        JOURNAL,
+        BEDIENER,
+        BEREICHE,
+        BEREICHLIST,
+        DETAIL,
+        SPARTE,
+        SUMME_TAEGLICH,
+        LAGER,
+        LAGER_ANF,
+        LAGER_ZUG
+    }
+
+    /// <summary>
+    /// Kind of card-terminal transaction of a payment.
+    /// </summary>
+    public enum ECRArt
+    {
+        Kauf
     }
 }

@@ -13,7 +13,7 @@ namespace Kassa
     {
         private static string[] strRech = new string[] { "Referenz", "Rechnung", "Recnung", "Rechnug", "Rchnung", "Rechning" };
 
-        private const string sBonKopf = "KassenID;BelegNummer;ReNummer;BelegDatum;BonDatum;AbrJahr;AbrMonat;AbrTag;BetragNormal;BetragErm1;BetragErm2;BetragNull;BetragBesonders;Umsatz;Preis;PreisEbene;MWST;MWSTTyp;BEDG;ALST;PRST;BonArt;BelegArt;ZahlArt;Flags;VK-Stelle;Dienst;Bediener;BedienerBon;NummerArt;Nummer;Res1;Sparte;Stk;Plu;Barcode;BonText;Rabatt;VollPreis;Einheit;MD5;CertSerial;Base64SignaturPrev;Base64Signatur;BelegKreis;MobileNr";
+        internal const string sBonKopf = "KassenID;BelegNummer;ReNummer;BelegDatum;BonDatum;AbrJahr;AbrMonat;AbrTag;BetragNormal;BetragErm1;BetragErm2;BetragNull;BetragBesonders;Umsatz;Preis;PreisEbene;MWST;MWSTTyp;BEDG;ALST;PRST;BonArt;BelegArt;ZahlArt;Flags;VK-Stelle;Dienst;Bediener;BedienerBon;NummerArt;Nummer;Res1;Sparte;Stk;Plu;Barcode;BonText;Rabatt;VollPreis;Einheit;MD5;CertSerial;Base64SignaturPrev;Base64Signatur;BelegKreis;MobileNr";
         private const string stStammSig = "Signatur";
         private const string anbAT8 = "AT8";
 
@@ -135,7 +135,7 @@ namespace Kassa
                 if ( spa.Exist && spa.Enable)
                 {
                     Bon bonSpa = new Bon(spa.Index, spa.Display);
-                    if ( spa.SP_BARTYP != default(Bartyp) )
+                    if ( spa.SP_BARTYP != default(StammSparte.BarTyp) )
                     {
                         bonSpa.ZeileArt = Bon.Zeile.SpaKassa;
                         bonSpa.KEIN_RKSV_RC = true;
@@ -834,7 +834,7 @@ namespace Kassa
                         else
                             reader.BaseStream.Position = 160;
                     }
-                    while (reader.BaseStream.Position < reader.BaseStream.Length)
+                    while (bIsBinary ? reader.BaseStream.Position < reader.BaseStream.Length : !reader.EndOfStream)
                     {
                         // alle Datensätze einzeln prüfen
                         int countRead = 0;
@@ -1406,7 +1406,7 @@ namespace Kassa
         public static long NeueBelegNummer(string art, string belegKreis, bool bLocal, bool bReset, long resetNum)
         {
             StammSystem sysSt = Globals.StammDaten.getStammSystem(StammSystem.Key.TagAbschluss, false);
-            if (!IsLocalHost(Globals.AbrMachineName) && string.IsNullOrEmpty( Globals.AbrMachineName) && (sysSt.KassaServer != false && !bLocal)  )
+            if (!IsLocalHost(Globals.AbrMachineName) && !string.IsNullOrEmpty( Globals.AbrMachineName) && (sysSt.KassaServer != false && !bLocal)  )
             {
                 long nRet = 0;
                 MemoryStream sStream = new MemoryStream();
@@ -2148,7 +2148,7 @@ namespace Kassa
             catch (Exception ex)
             {
                 string strError = @"FileBon(" + FileName + @")::AddListe(List<Bon>BonList," + Enum.GetName(typeof(FileBon.BonArt), art) + ")\n" + ex.Message;
-                ret.AddMessage(strError);
+                ret.AddMessage(strError, false);
                 ret.ShortMessage = ex.Message;
                 Log(strError);
             }
@@ -2443,7 +2443,7 @@ namespace Kassa
                     bool bV241 = isV241(strVer);
                     if (bIsBinary) reader.BaseStream.Position = 160;
 
-                    while (reader.BaseStream.Position < reader.BaseStream.Length)
+                    while (bIsBinary ? reader.BaseStream.Position < reader.BaseStream.Length : !reader.EndOfStream)
                     {
                         if (bIsBinary)
                         {

@@ -395,8 +395,8 @@ namespace Kassa
                                     continue;
                                 }
                                 long expectedBelegNummer = 0;
-                                long.TryParse(header[2].Trim(), out expectedBelegNummer);
-                                byte[] r = BitConverter.GetBytes(FileBon.NeueBelegNummer(header[1], header[2].Trim(), force: true, reserv: true, expectedNr: expectedBelegNummer));
+                                long.TryParse(header[3].Trim(), out expectedBelegNummer);
+                                byte[] r = BitConverter.GetBytes(FileBon.NeueBelegNummer(header[1], header[2].Trim(), true, true, expectedBelegNummer));
                                 handler.Send(r);
                                 Thread.Sleep(100);
                                 handler.Shutdown(SocketShutdown.Both);

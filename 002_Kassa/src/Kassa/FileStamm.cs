@@ -572,7 +572,7 @@ namespace Kassa
 
             ProgListElement e = new ProgListElement(StammSystem.strSection);
 
-            foreach (StammSystem.Key val in Enum.GetValues(typeof(StammSystem.Key)))
+            foreach (StammSystem.Key val in Enum.GetValues(typeof(StammSystem.Key)).Cast<StammSystem.Key>().Distinct())
             {
                 if (val != StammSystem.Key.unknown)
                 {
@@ -588,7 +588,7 @@ namespace Kassa
 
             e = new ProgListElement(StammSystem.strSectionLocal);
 
-            foreach (StammSystem.Key val in Enum.GetValues(typeof(StammSystem.Key)))
+            foreach (StammSystem.Key val in Enum.GetValues(typeof(StammSystem.Key)).Cast<StammSystem.Key>().Distinct())
             {
                 if (val != StammSystem.Key.unknown)
                 {
@@ -602,7 +602,7 @@ namespace Kassa
 
             e = new ProgListElement(StammSystem.strSectionMobile);
 
-            foreach (StammSystem.Key val in Enum.GetValues(typeof(StammSystem.Key)))
+            foreach (StammSystem.Key val in Enum.GetValues(typeof(StammSystem.Key)).Cast<StammSystem.Key>().Distinct())
             {
                 if (val != StammSystem.Key.unknown)
                 {

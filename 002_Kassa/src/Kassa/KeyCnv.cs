@@ -12,7 +12,7 @@ namespace Kassa
     {
         public Keys winKey = Keys.None;
         public Boolean control = false;
-        public KEY.ID tillKey = KEY.ID.NONE;
+        public KEY.ID tillKey = KEY.ID.none;
         public string Text = "";
         public string Beschreibung = "";
         /// <summary>

@@ -116,7 +116,7 @@ namespace Kassa
         {
             return string.Format("{0},{1},{2},{3}",
                 FremdImportPath,
-                Transfer.helper.BitArray(Flags),
+                helper.BitArray(Flags),
                 nDefaultSparte,
                 this.MachineName
                 );
@@ -136,7 +136,7 @@ namespace Kassa
             if (i < csv.Length) FremdImportPath = csv[i++];
             // The stored flags are read back with the current array length, so the bit count stays
             // 10 even if the stored text is shorter or longer.
-            if (i < csv.Length) Flags = Transfer.helper.BitArray(csv[i++], Flags.Length);
+            if (i < csv.Length) Flags = helper.BitArray(csv[i++], Flags.Length);
             if (i < csv.Length) nDefaultSparte = CSV.Int(csv[i++], nDefaultSparte);
             if (i < csv.Length) MachineName = csv[i++];
         }

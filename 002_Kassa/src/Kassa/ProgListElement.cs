@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Kassa;
-using Kassa.Daten;
 
 namespace Kassa
 {

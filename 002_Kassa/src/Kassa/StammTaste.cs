@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Transfer;
-using WKernel;
 using System.Collections;
 using System.Windows.Forms;
 using System.Drawing;

@@ -47,6 +47,13 @@ namespace Kassa
         {
             return (int)k >= (int)Key.AbrMachineName;
         }
+        // Key names of the newer version are aliases (below unknown) of the older values; a key
+        // is written under its first declared name, so each setting keeps one name in the file.
+        static string KeyName(Key k)
+        {
+            return typeof(Key).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                .OrderBy(f => f.MetadataToken).FirstOrDefault(f => (Key)f.GetValue(null) == k)?.Name;
+        }
         public int CompareTo(Object other)
         {
             if (Index < ((IStamm)other).Index)
@@ -120,7 +127,7 @@ namespace Kassa
             string s =
             string.Format("{0};{1};{2}",
                     Index,                                          // int
-                    Enum.GetName(typeof(Key), SysProgKey),                 // key -> string
+                    KeyName(SysProgKey),                                   // key -> string
                     SysProgKey == Key.DlgBackColor || SysProgKey == Key.DlgBackColorGlobal ?
                         BackColor.Name :
                             SysProgKey == Key.TagAbschluss ?
@@ -399,7 +406,19 @@ namespace Kassa
 
             SeiteStartLocal,        // Wert
 
-            unknown                 //
+            unknown,                //
+
+            // names of the newer version: same settings, same values (global from AbrMachineName up)
+            AnzZiffern_X_Local = AnzZiff_Xlocal, AnzZiffern_X_Mobile = AnzZiff_X, AnzZiffern_Y_Local = AnzZiff_Ylocal, AnzZiffern_Y_Mobile = AnzZiff_Y,
+            BonListeEinPreisLocal = BonListEinzelPreis, BonListeEinPreisMobile = BonListEinzelPreisGlobal,
+            BonlisteHoeheLocal = BonListHoehe, BonlisteHoeheMobile = BonListHoeheGlobal, BonlisteZeilenLocal = BonListZeilen, BonlisteZeilenMobile = BonListZeilenGlobal,
+            DisplayHoeheLocal = DisplayHoehe, DisplayHoeheMobile = DisplayHoeheGlobal, DisplayZeilenLocal = DisplayZeilen, DisplayZeilenMobile = DisplayZeilenGlobal,
+            DlgButtonFarbeLocal = DlgButtonColor, DlgButtonFarbeMobile = DlgButtonColorGlobal, DlgHintergrundLocal = DlgBackColor, DlgHintergrundMobile = DlgBackColorGlobal,
+            HintergrundLocal = BackColor, HintergrundMobile = BackColorGlobal, LayoutTypeLocal = LayoutLocal, LayoutTypeMobile = Layout, SeiteAnzMobile = SeiteAnz,
+            SeitenLeisteFontLocal = TabFont, SeitenLeisteFontMobile = TabFontGlobal, SeitenLeisteHoeheLocal = TabHoehe, SeitenLeisteHoeheMobile = TabHoeheGlobal,
+            SeitenLeiste_LinksLocal = SeiteTabLinksLocal, SeitenLeiste_LinksMobile = SeiteTabLinks, SeitenLeiste_VorhandenLocal = SeiteTabVorhLocal, SeitenLeiste_VorhandenMobile = SeiteTabVorh,
+            SplitterHorLocal = SplitterWaagrecht, SplitterHorMobile = SplitterWaagrechtGlobal, SplitterVertLocal = SplitterSenkrecht, SplitterVertMobile = SplitterSenkrechtGlobal,
+            Abr_Tag_Abschluss = TagAbschluss, Abr_Monat_Abschluss = MonAbschluss
         };
 
         #region Member
