@@ -14,6 +14,7 @@ using Kassa;
 
 namespace BrineVan
 {
+	using LANTAZO = Kassa.LANTAZO;
 	public partial class FormMain : Form
 	{
 		private const string strOhneSignatur = "ohne Signatur";
