@@ -1,65 +1,30 @@
 namespace Kassa
 {
-    using System;
-
-
     #region Beilage
     /// <summary>
     /// One side item / additional text (Beilage) that keys and function locks name by Display.
     /// </summary>
-    public class StammBeilage : IStamm, IComparable
+    public class StammBeilage : StammNummer
     {
-        #region Daten
         public const string strSection = "Beilage";
-        /// <summary>
-        /// fromCSV reads the columns by position from this order.
-        /// </summary>
-        public const string strCsvHead = "Index;Enable;Value;Name";
 
-        /// <summary>
-        /// Column map for the default header, built once and shared by all instances.
-        /// </summary>
-        private static int[] HeadInd;
-
-        private bool _Enable;
-        private int _Value;
-        private int _Index;
-        private string strDisplay;
-
-        public int CompareTo(object other)
-        {
-            if (Index < ((IStamm)other).Index) return -1;
-            if (Index > ((IStamm)other).Index) return +1;
-            return 0;
-        }
-        public IStamm neu(int _Index)
-        {
-            return new StammBeilage(_Index);
-        }
-
-        public bool Exist { get; set; }
-
-        public bool Enable
+        protected override string strSektion
         {
             get
             {
-                return _Enable;
-            }
-            set
-            {
-                _Enable = value;
+                return strSection;
             }
         }
 
-        public int Min
+        protected override string strNameVorgabe
         {
             get
             {
-                return 0;
+                return "Beilage";
             }
         }
 
-        public int Max
+        public override int Max
         {
             get
             {
@@ -67,207 +32,17 @@ namespace Kassa
             }
         }
 
-        /// <summary>
-        /// Index cannot be set from outside. Only Default, fromCSV and Copy change it.
-        /// </summary>
-        public int Index
+        public override IStamm neu(int _Index)
         {
-            get
-            {
-                return _Index;
-            }
-            set
-            {
-            }
+            return new StammBeilage(_Index);
         }
 
-        public int Value
+        public StammBeilage() : base(0)
         {
-            get
-            {
-                return _Value;
-            }
-            set
-            {
-                _Value = value;
-            }
         }
 
-        public string Section(LayoutFilter filt)
+        public StammBeilage(int s) : base(s)
         {
-            if (filt == LayoutFilter.local) return strSection;
-            else return null;
-        }
-
-        public bool bLayout
-        {
-            get
-            {
-                return false;
-            }
-        }
-
-        public bool bLocalFile
-        {
-            get
-            {
-                return false;
-            }
-        }
-
-        public string CsvHead
-        {
-            get
-            {
-                return strCsvHead;
-            }
-        }
-
-        public string CsvHeadKurz
-        {
-            get
-            {
-                return strCsvHead;
-            }
-        }
-
-        public string CsvFlagHead
-        {
-            get
-            {
-                return "";
-            }
-        }
-
-        public string toCSVKurz()
-        {
-            return toCSV();
-        }
-
-        public void Default(int i)
-        {
-            if (i < 0) i = 0;
-
-            _Enable = true;
-            _Index = i;
-            _Value = i + 1;
-            strDisplay = "Beilage " + _Value;
-            Exist = true;
-        }
-
-        public string toCSV()
-        {
-            return string.Format
-                ("{0};{1};{2};{3}",
-                _Index,
-                _Enable,
-                _Value,
-                strDisplay);
-        }
-
-        public void fromCSV(string[] str, int off, int[] ind)
-        {
-            // A null ind means the row follows strCsvHead exactly, and the element is reset to
-            // defaults for the index read from it.
-            bool bDefault = (ind == null);
-            if (ind == null)
-            {
-                if (HeadInd == null)
-                {
-                    CSV.CSV_offsets(CsvHead, CsvHead, out HeadInd);
-                }
-                ind = HeadInd;
-            }
-
-            int i = 0;
-            // Without an Index column the index comes from Value minus 1.
-            if (ind[off] >= 0)
-            {
-                //Index
-                if (str.Length > ind[off])
-                {
-                    i = helper.Ziff(str[ind[off]], 0);
-                }
-            }
-            else if (ind[off + 2] >= 0)
-            {
-                //Wert
-                if (str.Length > ind[off + 2]) i = helper.Ziff(str[ind[off + 2]], 0);
-                if (i > 0)
-                {
-                    i -= 1;
-                    _Index = i;
-                }
-            }
-
-            off++;
-            if (bDefault) Default(i);
-            //Enable
-            if ((ind[off] >= 0) && (str.Length > ind[off]))
-            {
-                _Enable = CSV.Bool(str[ind[off]], _Enable);
-            }
-
-            off++;
-            //Value
-            if ((ind[off] >= 0) && (str.Length > ind[off]))
-            {
-                _Value = CSV.Int(str[ind[off]], _Value);
-            }
-            off++;
-            //Name
-            if ((ind[off] >= 0) && (str.Length > ind[off]))
-            {
-                strDisplay = helper.Str(str[ind[off]]);
-            }
-            off++;
-            // Display names are cut to 50 characters on import.
-            if (strDisplay.Length > 50)
-            {
-                strDisplay = strDisplay.Substring(0, 50);
-            }
-
-            Exist = true;
-        }
-
-        public void Copy(IStamm o)
-        {
-            StammBeilage s = o as StammBeilage;
-
-            Exist = s.Exist;
-
-            _Index = s._Index;
-            _Enable = s._Enable;
-            _Value = s._Value;
-            strDisplay = s.strDisplay;
-        }
-
-        #endregion //Daten
-
-        #region Display
-
-        public string Display
-        {
-            get
-            {
-                return strDisplay;
-            }
-            set
-            {
-                strDisplay = value;
-            }
-        }
-
-        #endregion // Display
-
-        public StammBeilage()
-        {
-            Default(0);
-        }
-
-        public StammBeilage(int s)
-        {
-            Default(s);
         }
     }
 
