@@ -727,7 +727,7 @@ namespace Kassa
             {
                 t(KassenID), BelegNummer.ToString(), ReNummer.ToString(), d(BelegDatumUhrzeit), d(BonDatum),
                 Year.ToString(), Month.ToString(), Day.ToString(),
-                betragArr.Item(MwstTyp.Normal).ToString(), betragArr.Item(MwstTyp.Erm1).ToString(), betragArr.Item(MwstTyp.Erm2).ToString(),
+                (betragArr.Item(MwstTyp.Normal) + betragArr.Item(MwstTyp.NormalNachsicht)).ToString(), betragArr.Item(MwstTyp.Erm1).ToString(), betragArr.Item(MwstTyp.Erm2).ToString(),
                 betragArr.Item(MwstTyp.Null).ToString(), betragArr.Item(MwstTyp.Besonders).ToString(),
                 Umsatz.ToString(), EPreis.ToString(), PreisEbene.ToString(), MWST.ToString(), mwstTyp.ToString(),
                 "", "", "",
@@ -872,8 +872,9 @@ namespace Kassa
             sb.Append('_').Append(KassenID);
             sb.Append('_').Append(BelegNummer);
             sb.Append('_').Append(BelegDatumUhrzeit.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture));
+            // The receipt log has five amount fields; NormalNachsicht amounts are counted under Normal.
             for (int i = 0; i < 5; i++)
-                sb.Append('_').Append(helper.Ziff2Komm(betragArr.Item(i), ','));
+                sb.Append('_').Append(helper.Ziff2Komm(betragArr.Item(i) + (i == (int)MwstTyp.Normal ? betragArr.Item(MwstTyp.NormalNachsicht) : 0), ','));
             sb.Append('_').Append(strUmsatz);
             sb.Append('_').Append(strSerial);
             sb.Append('_').Append(Base64SignaturPrev);
