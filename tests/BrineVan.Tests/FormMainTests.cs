@@ -199,12 +199,19 @@ namespace BrineVan.Tests
             // a month file without register ID: listed under "ohne Signatur"
             string ohne = Path.Combine(strLfd, "2020_01_" + TestData.Mandant + ".lfd");
             File.Copy(monat, ohne);
+            // a key file that gives no key (random bytes, read as version 2): listed, not used
+            var arrKey = new byte[64];
+            new Random(7).NextBytes(arrKey);
+            arrKey[1] = 0x12;
+            File.WriteAllBytes(Path.Combine(strKassa, "KASSE-7.key"), arrKey);
 
             MitFenster(form =>
             {
                 Drop(form, "FormMain_DragDrop", strKassa);
 
-                Assert.Contains("Keine *.key Datei gefunden", Protokoll(form));
+                Assert.Contains("1 *.key Datei(en) gefunden", Protokoll(form));
+                Assert.Contains("KASSE-7.key", Protokoll(form));
+                Assert.DoesNotContain(Protokoll(form), s => s.EndsWith(".key Datei verwendet"));
                 Assert.Equal(new[] { Path.GetFileName(monat), Path.GetFileName(ohne) }.OrderBy(s => s), Eintraege(form, "cbMonateSel").OrderBy(s => s));
                 Assert.Equal(new[] { "ohne Signatur", TestData.KassenID }, Eintraege(form, "cbKassaID"));
                 Assert.Equal(TestData.KassenID, Feld<ComboBox>(form, "cbKassaID").SelectedItem);

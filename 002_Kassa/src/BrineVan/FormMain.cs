@@ -319,6 +319,7 @@ namespace BrineVan
 			{
 				var key = new SESAMKEY.SESAMKey();
 				key.Load ( strKeyFile );
+				if ( key.m_szKennwort1 == null ) return null;
 				// The stored password is padded with '0' to 32 characters before Base64 encoding;
 				// longer passwords are not cut.
 				return helper.Base64Encode ( key.m_szKennwort1.PadRight(32, '0') );
