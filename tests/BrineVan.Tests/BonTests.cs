@@ -108,6 +108,24 @@ namespace BrineVan.Tests
         }
 
         [Fact]
+        public void FesteFelderUndBetraege()
+        {
+            // a field that fills its width leaves the next field and the buffer end alone
+            byte[] raw = new byte[4];
+            int n = 2;
+            FileHelper.str(raw, "CD", ref n, 2);
+            n = 0;
+            FileHelper.str(raw, "AB", ref n, 2);
+            n = 0;
+            Assert.Equal("AB", FileHelper.str(raw, ref n, 2));
+            Assert.Equal("CD", FileHelper.str(raw, ref n, 2));
+
+            // amounts taken from an array get the full width
+            BetragArr arr = new BetragArr(new long[] { 100, 250 });
+            Assert.Equal(350, arr.Sum);
+        }
+
+        [Fact]
         public void JwsWirdVomPruefprogrammGelesen()
         {
             // 32 key bytes across the whole byte range, as the .key/.json sources deliver them

@@ -180,11 +180,13 @@ namespace BrineVan.Tests
             flags.MonSpa = true;
             flags.TagSpaKel = true;
             flags.MonSpaKel = true;
+            FileStamm stamm = TestData.Stamm();
+            ((StammSparte)stamm.getIStammElement("Sparte", 0, true)).Display = "Getränke";
 
-            List<ExportEventArgs> events = Export(TestData.Stamm(), TestData.KassenID, flags);
+            List<ExportEventArgs> events = Export(stamm, TestData.KassenID, flags);
 
             // the year file of the article sums: article 1 at 12,50 twice, at 9,90 once
-            string strDetail = Path.Combine(strZiel, "Detail", "KASSE-1_" + strMonat.Substring(0, 4) + "_00 - " + strMonat.Substring(0, 4) + "_00_Detail_M1.csv");
+            string strDetail = Path.Combine(strZiel, "Detail", "KASSE-1_" + strMonat + " - " + strMonat + "_Detail_M1.csv");
             AssertGeschrieben(events, strDetail);
             string[] detail = File.ReadAllLines(strDetail);
             Assert.StartsWith("ArtikelNummer;Sparte;Name;Menge;EinzelPreis;PreisEbene;Betrag Bar;", detail[0]);
@@ -193,6 +195,8 @@ namespace BrineVan.Tests
 
             string strTagSpa = Path.Combine(strZiel, "Sparten", "KASSE-1_" + strMonat + "_TagSparten_M1.csv");
             AssertGeschrieben(events, strTagSpa);
+            // the export's encoding (Windows-1252 unless the master data asks for UTF-8)
+            Assert.Contains(";Getränke", File.ReadAllLines(strTagSpa, Encoding.GetEncoding(1252))[0]);
             Assert.StartsWith(strTag + ";34,90;0,00;", File.ReadAllLines(strTagSpa)[1]);
             string strMonSpa = Path.Combine(strZiel, "Sparten", "KASSE-1_" + strMonat + "_MonSparten_M1.csv");
             AssertGeschrieben(events, strMonSpa);

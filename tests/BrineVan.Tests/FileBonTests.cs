@@ -128,6 +128,32 @@ namespace BrineVan.Tests
         }
 
         [Fact]
+        public void Abrechnung_ZahlartFilterFilterzeilenUndZeitsprung()
+        {
+            TestData.Stamm();
+            DateTime dt = new DateTime(2020, 1, 2, 10, 0, 0);
+            // a cash receipt seen with the card filter counts nowhere
+            Beleg beleg = new Beleg(-1, false);
+            Assert.False(beleg.Add(TestData.Beleg(dt, 1000).Bons, ZahlArt.KARTE, false));
+            Assert.Empty(beleg.SteuernBar);
+            Assert.Equal(0, beleg.nGegeben + beleg.nCashBack);
+            Assert.True(beleg.Add(TestData.Beleg(dt, 1000).Bons, ZahlArt.BAR, false));
+            Assert.Equal(1000, Assert.Single(beleg.SteuernBar).Brutto);
+
+            // filter rows stay on top, and two of them are equal
+            var sort = new DetailItem.DetailList_Sort();
+            var filter = new DetailItem { typ = DetailItem.Typ.Filter };
+            Assert.Equal(0, sort.Compare(filter, new DetailItem { typ = DetailItem.Typ.Filter }));
+            Assert.Equal(-1, sort.Compare(filter, new DetailItem()));
+
+            // a month file from the future refuses the closing, and only that one
+            TestData.Journal(strDir);
+            File.WriteAllBytes(Path.Combine(strDir, "2999_01_" + Globals.BonDaten.FileNameEnd), new byte[0]);
+            Assert.False(TagMonatAbre.Abrechnen(TagMonatAbre.ABR.Tag, new AbrParam(true)));
+            Assert.False(TagMonatAbre.bIsAbrRunning);
+        }
+
+        [Fact]
         public void CsvJournal_LetzterBelegIstLetzteNummerierteSummenzeile()
         {
             TestData.Stamm();

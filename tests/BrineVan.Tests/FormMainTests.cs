@@ -317,6 +317,26 @@ namespace BrineVan.Tests
         }
 
         [Fact]
+        public void OhneMonatsdateien_FehlenderLfdOrdnerUndStart()
+        {
+            MitFenster(form =>
+            {
+                // the LFD folder FillDieKassa assumes beside the .prg when it finds no *.lfd: not there
+                Aufruf(form, "setLfdFiles", new[] { strLfd + "_fehlt" }, true, null, null);
+                Assert.Empty(Eintraege(form, "cbMonateSel"));
+                Assert.Empty(Eintraege(form, "cbKassaID"));
+
+                // Start with no register ID to choose: nothing to export, and the check finds no log
+                Feld<Control>(form, "edLANTAZO_Ziel").Text = Path.Combine(strDir, "Ziel");
+                Klick(form, "butStart_Click");
+                WarteAufExport(form);
+                List<string> prot = Protokoll(form);
+                Assert.Contains("    Kassen ID: ", prot);
+                Assert.Contains("    Die Datei: " + Path.Combine(strDir, "Ziel", "LANTAZO", "LANTAZO.json") + " ist nicht vorhanden", prot);
+            });
+        }
+
+        [Fact]
         public void Start_ExportiertSchreibtProtokollUndPrueftDasLogOhneMeldung()
         {
             Monat();

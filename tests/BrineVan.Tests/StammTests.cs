@@ -116,6 +116,57 @@ namespace BrineVan.Tests
         }
 
         [Fact]
+        public void FromCsv_WithCallersMap_TakesTheRowsIndex()
+        {
+            foreach (IStamm s in new IStamm[] { new StammSparte(), new StammBediener(), new StammPLU(), new StammZahlArt(), new StammSeite(),
+                new StammDisplay(), new StammECR(), new StammGetrVentil(), new StammGetrPortion(), new StammMobile(), new StammEtikett(),
+                new StammEKBerater(), new StammExtScreen() })
+            {
+                Assert.True(CSV.CSV_offsets(s.CsvHead, s.CsvHead, out int[] ind));
+                s.fromCSV(new[] { "5" }, 0, ind);
+                Assert.Equal(5, s.Index);
+            }
+        }
+
+        [Fact]
+        public void SystemStrings_FtpCredentialsAndTextsWithComma()
+        {
+            StammSystem ftp = new StammSystem { bLocal = !StammSystem.IsGlobal(StammSystem.Key.ExportFTPCredentials) };
+            ftp.Default(StammSystem.Key.ExportFTPCredentials);
+            ftp.strValue = "kasse@ftp.example";
+            StammSystem gelesen = new StammSystem { bLocal = ftp.bLocal };
+            gelesen.fromCSV(ftp.toCSV().Split(';'), 0, null);
+            Assert.Equal("kasse@ftp.example", gelesen.strValue);
+
+            MobileSetup mobile = new MobileSetup { bEnable = true, PWD = "a,b", bServer = true, MachineName = "PC1", bHTTPS = true };
+            MobileSetup zurueck = new MobileSetup();
+            zurueck.FromString(mobile.ToString());
+            Assert.Equal(mobile.ToString(), zurueck.ToString());
+            Assert.Equal("a,b", zurueck.PWD);
+
+            XML_ImportSetup xml = new XML_ImportSetup();
+            xml.Default();
+            xml.FremdImportPath = "/kassa/import, alt/";
+            XML_ImportSetup xmlZurueck = new XML_ImportSetup();
+            xmlZurueck.FromString(xml.ToString());
+            Assert.Equal(xml.ToString(), xmlZurueck.ToString());
+        }
+
+        [Fact]
+        public void ImportB24_ReplaceFlagsOnlyTheRange()
+        {
+            FileStamm stamm = Neu(Datei("Tasten"));
+            string section = new StammTaste(0, false).Section(LayoutFilter.local);
+            IStamm drin = stamm.getIStammElement(section, 3, true);
+            IStamm draussen = stamm.getIStammElement(section, 50, true);
+            drin.Exist = draussen.Exist = true;
+            stamm.ImportB24("b24.csv", new[] { "B24KEYLEVEL;B24KEYNR;B24KEYTYPE;B24FUNCTIONTYPE;B24FUNCTIONCODE;B24DISPLAYTEXT;B13ARTNR;B13BEZ;B13BEZTASTE" },
+                section, true, 0, 10);
+            Assert.False(drin.Exist);
+            Assert.True(draussen.Exist);
+        }
+
+        [Fact]
         public void SystemKey_NewNameIsStoredUnderItsOneName()
         {
             string file = Datei("System");

@@ -196,6 +196,9 @@ namespace BrineVan
 		{
 			cbMonateSel.Items.Clear();
 			if (files == null || files.Length==0 || string.IsNullOrEmpty(files[0])) return;
+			// A folder that is not there, such as the LFD folder assumed beside the .prg, holds no
+			// month files.
+			if (!File.Exists(files[0]) && !Directory.Exists(files[0])) return;
 			FileAttributes attr = File.GetAttributes( files[0] );
 			if (attr.HasFlag(FileAttributes.Directory ))
 			{
@@ -517,7 +520,7 @@ namespace BrineVan
 			string LantazoDir = Path.Combine(edLANTAZO_Ziel.Text, "LANTAZO");
 			string strLANTAZO_File="";
 			
-			var m_KassaID = cbKassaID.SelectedItem.ToString();
+			var m_KassaID = cbKassaID.SelectedItem?.ToString() ?? "";
 			
 			// The expected file is "<KassaID>_LANTAZO_<Mandant>.json", leaving out each part and its
 			// underscore when empty.
@@ -671,7 +674,7 @@ namespace BrineVan
 				MyMessageBox.Show(this, "Export aktiv");
 				return;
 			}
-			var KassaID = cbKassaID.SelectedItem.ToString();
+			var KassaID = cbKassaID.SelectedItem?.ToString() ?? "";
 			// The "ohne Signatur" entry stands for an empty register ID, which also drops the
 			// "_KassaID" part from the file filter.
 			if ( KassaID == strOhneSignatur ) KassaID = "";
@@ -679,7 +682,7 @@ namespace BrineVan
 			listProtokoll.Items.Add(string.Format("{0:yyyy-MM-dd HH:mm:ss} Finanz-Exporte:", DateTime.Now));
 			listProtokoll.Items.Add("    Mandant: "+edMandant.Text );
 			listProtokoll.Items.Add("    Kassen ID: "+KassaID );
-			if ( cbKassaID.SelectedItem.ToString() == strOhneSignatur && chExportLANTAZO.Checked)
+			if ( cbKassaID.SelectedItem?.ToString() == strOhneSignatur && chExportLANTAZO.Checked)
 			{
 				listProtokoll.Items.Add("    LANTAZO erstellung nicht möglich (keine KassenID)");
 			}

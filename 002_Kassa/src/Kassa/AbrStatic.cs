@@ -372,6 +372,12 @@ namespace Kassa {
             long nSumGutscheinVK = 0;
             long nSumUnbar = 0;
             long nSumZahlArten = 0;
+            long nGegeben = 0;
+            long nCashBack = 0;
+            SteuerItemList tmpSteuernBar = new SteuerItemList();
+            SteuerItemList tmpSteuernRechnung = new SteuerItemList();
+            SteuerItemList tmpSteuernSonstige = new SteuerItemList();
+            SteuerItemList tmpSteuernLieferschein = new SteuerItemList();
 
             // headBon falls back to the end line, then to the first line. An empty bonList throws
             // here.
@@ -460,16 +466,16 @@ namespace Kassa {
                         if (!b.THAUS_RC) {
                             // MWST Addition
                             if (b.GutKas) {
-                                SteuernSonstige.AddItem(new SteuerItem(b));
+                                tmpSteuernSonstige.AddItem(new SteuerItem(b));
                             }
                             else if (b.bonArt == Bon.BonArt.Rechnung && !bEinzelbeleg) {
-                                SteuernRechnung.AddItem(new SteuerItem(b));
+                                tmpSteuernRechnung.AddItem(new SteuerItem(b));
                             }
                             else if (b.bonArt == Bon.BonArt.Lieferschein && !bEinzelbeleg) {
-                                SteuernLieferschein.AddItem(new SteuerItem(b));
+                                tmpSteuernLieferschein.AddItem(new SteuerItem(b));
                             }
                             else {
-                                SteuernBar.AddItem(new SteuerItem(b));
+                                tmpSteuernBar.AddItem(new SteuerItem(b));
                             }
                         }
                     }
@@ -539,6 +545,12 @@ namespace Kassa {
             SumRKSV.Add(tmpSumma);
             SumUnBar.Add(tmpSumUnBar);
             SumSonstige.Add(tmpSumSonstig);
+            this.nGegeben += nGegeben;
+            this.nCashBack += nCashBack;
+            tmpSteuernBar.ForEach(s => SteuernBar.AddItem(s));
+            tmpSteuernRechnung.ForEach(s => SteuernRechnung.AddItem(s));
+            tmpSteuernSonstige.ForEach(s => SteuernSonstige.AddItem(s));
+            tmpSteuernLieferschein.ForEach(s => SteuernLieferschein.AddItem(s));
             // Each call counts one receipt, either as void or as normal, never both.
             if (bStorno) {
                 nStoBelege++;
@@ -852,10 +864,9 @@ namespace Kassa {
                 if (b == null) {
                     return 1;
                 }
-                // Filter rows always stay at the top. When both are filters the order is
-                // undefined.
+                // Filter rows always stay at the top; two filter rows are equal.
                 if (a.typ == Typ.Filter) {
-                    return -1;
+                    return b.typ == Typ.Filter ? 0 : -1;
                 }
                 if (b.typ == Typ.Filter) {
                     return 1;

@@ -323,7 +323,7 @@ namespace Kassa
     //------------------------------------------------------
     public BetragArr() { val = new long[Bon.anzBetrag]; Clear(); }
     public BetragArr(int nSize) { val = new long[nSize]; Clear(); }
-    public BetragArr(long[] value) { Copy(value);}
+    public BetragArr(long[] value) { val = new long[Bon.anzBetrag]; Copy(value);}
 
     //------------------------------------------------------
     public void Clear()

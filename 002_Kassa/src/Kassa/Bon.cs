@@ -555,7 +555,6 @@ namespace Kassa
         public byte[] toBinary(int nItem)
         {
             byte[] raw = new byte[SatzLaenge];
-            // FileHelper.str zeroes the byte after its field, so the fields go in ascending order.
             Action<int, int> b1 = (o, v) => FileHelper.byt(raw, (byte)v, ref o);
             Action<int, int> w2 = (o, v) => FileHelper.word(raw, v, ref o);
             Action<int, int> d4 = (o, v) => FileHelper.dword(raw, v, ref o);

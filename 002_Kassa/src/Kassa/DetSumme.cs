@@ -68,9 +68,9 @@ namespace Kassa
             Menge = 0;
             EPreis = 0;
             bMon = bMonat; Year = bon.Year;
-            // Mon stays 0 unless monthly mode is on, so daily lists group by year only in Compare,
-            // and file names and paths then show month 00.
-            Mon = bMon ? bon.Month : 0;
+            // Compare groups by month only in monthly mode; Mon always holds the receipt's month
+            // for file names and paths.
+            Mon = bon.Month;
             Tag = bon.Day;
             nPlu =  bon.Plu;
             nSparte = bon.Sparte;

@@ -51,9 +51,8 @@ namespace Kassa
       {
         return 1;
       }
-      // A filter row sorts before every other row, but when both x and y are filters this returns
-      // -1 both ways, so their relative order is not consistent.
-      if (x.typ == DetailItem.Typ.Filter) { return -1; }
+      // A filter row sorts before every other row; two filter rows are equal.
+      if (x.typ == DetailItem.Typ.Filter) { return y.typ == DetailItem.Typ.Filter ? 0 : -1; }
       if (y.typ == DetailItem.Typ.Filter) { return 1; }
       //Soll nach Tagen sortiert werden? 
       if (bTaeglich)

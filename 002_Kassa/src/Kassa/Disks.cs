@@ -413,6 +413,7 @@ namespace Kassa
           string.Format(
             "Abrechnen({0},{1}...)\nZeitsprung: SystemZeit Fehler \nAktuell = {2:yyyy-MM-dd HH:mm:ss}\nVergleich = {3:yyyy-MM-dd HH:mm:ss}",
               abrMode,param.nKellner,DateTime.Now,dt));
+          bIsAbrRunning = false;
           return false;
         }
 

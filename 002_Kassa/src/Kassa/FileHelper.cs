@@ -99,7 +99,6 @@ namespace Kassa
                         raw[nOff + i] = 0;
                     }
                 }
-                raw[nOff + i] = 0; // pad
             }
             else
             {

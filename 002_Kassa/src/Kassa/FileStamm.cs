@@ -1671,7 +1671,7 @@ namespace Kassa
             Globals.KassaLog.write(log.level.INFO, string.Format("B42 Import: ({0},lines = {1},{2},replace = {3},nMin = {4},nMax = {5})", file, lines.Length, section, bReplace, nMin, nMax));
             int ret = 0;
             int[] offsets = null;
-            ProgListElement Import = ImportInit(file, section, bReplace, -1, -1);
+            ProgListElement Import = ImportInit(file, section, bReplace, nMin, nMax);
 
             for (int i = 0; i < lines.Length; i++)
             {

@@ -63,6 +63,8 @@ namespace Kassa
             this.typ = CSV.Enum<MobileSetup.TYP>(csv[i++], this.typ);
             this.Port = CSV.Int(csv[i++], this.Port);
             this.PWD = csv[i++];
+            // ToString writes seven fields, so the fields beyond seven are commas of the password.
+            while (csv.Length > 7 && i < csv.Length - 3) this.PWD += "," + csv[i++];
             // Server flag, machine name and HTTPS are optional trailing fields. Lines that stop
             // after the password still load, and the missing fields keep their defaults.
             if (i < csv.Length) this.bServer = CSV.Bool(csv[i++], this.bServer);
@@ -134,6 +136,8 @@ namespace Kassa
             if (csv.Length < 1) return;
             int i = 0;
             if (i < csv.Length) FremdImportPath = csv[i++];
+            // ToString writes four fields, so the fields beyond four are commas of the path.
+            while (csv.Length > 4 && i < csv.Length - 3) FremdImportPath += "," + csv[i++];
             // The stored flags are read back with the current array length, so the bit count stays
             // 10 even if the stored text is shorter or longer.
             if (i < csv.Length) Flags = helper.BitArray(csv[i++], Flags.Length);

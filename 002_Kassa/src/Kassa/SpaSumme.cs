@@ -344,7 +344,7 @@ namespace Kassa
             if (lst.Count == 0) { return; }
 
             SpaSumme totalSum = new SpaSumme();
-            writer = new FileHelper(Encoding.UTF8);
+            writer = new FileHelper(encoding);
             String repper = "";
             // When several periods go into non-monthly files, every row shares one file name
             // covering the first to the last date.

@@ -223,7 +223,10 @@ namespace Kassa
             if (ind[off] >= 0)
             {
                 if (str.Length > ind[off])
+                {
                     i = helper.Ziff(str[ind[off]]);
+                    _Index = i;
+                }
             }
             else if ((ind[off + 2] >= 0) && (str.Length > ind[off + 2]))
             {

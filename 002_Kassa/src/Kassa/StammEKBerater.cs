@@ -57,7 +57,7 @@ namespace Kassa
 			int nIndex = 0;
 			// If there is no Index column, the one-based Value column gives the index instead. For
 			// example, Value 3 gives index 2. A Value of 0 or less leaves the index at 0.
-			if (ind[off] >= 0) { if (str.Length > ind[off]) nIndex = helper.Ziff(str[ind[off]], 0); }
+			if (ind[off] >= 0) { if (str.Length > ind[off]) { nIndex = helper.Ziff(str[ind[off]], 0); _Index = nIndex; } }
 			else if (ind[off + 2] >= 0) { if (str.Length > ind[off + 2]) nIndex = helper.Ziff(str[ind[off + 2]], 0); if (nIndex > 0) { nIndex--; _Index = nIndex; } }
 			off++;
 			if (bDef) Default(nIndex);

@@ -71,7 +71,7 @@ namespace Kassa
 			if (ind == null) { if (HeadInd == null) { CSV.CSV_offsets(CsvHead, CsvHead, out HeadInd); } ind = HeadInd; }
 
 			int nIndex = 0;
-			if (ind[off] >= 0) { if (str.Length > ind[off]) nIndex = helper.Ziff(str[ind[off]], 0); }
+			if (ind[off] >= 0) { if (str.Length > ind[off]) { nIndex = helper.Ziff(str[ind[off]], 0); _Index = nIndex; } }
 			else if (ind[off + 2] >= 0) { if (str.Length > ind[off + 2]) nIndex = helper.Ziff(str[ind[off + 2]], 0); if (nIndex > 0) { nIndex--; _Index = nIndex; } }
 			off++;
 			if (bDef) Default(nIndex);

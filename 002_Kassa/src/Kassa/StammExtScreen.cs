@@ -23,7 +23,7 @@ namespace Kassa
 		public bool Exist { get; set; }
 		public bool Enable { get { return _Enable; } set { ENA = _Enable = value; } }
 		public int Min { get { return 0; } } public int Max { get { return 1; } }
-		public int Index { get { return _Index; } set { } }
+		public int Index { get { return _Index; } set { _Index = value; } }
 		public int Value { get { return _Value; } set { _Value = value; } }
 
 		private int _Value;

@@ -186,6 +186,7 @@ namespace Kassa
                 if (str.Length > ind[off])
                 {
                     i = helper.Ziff(str[ind[off]], 0);
+                    _Index = i;
                 }
             }
             else if (ind[off + 2] >= 0)

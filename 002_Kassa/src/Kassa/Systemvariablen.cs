@@ -224,6 +224,7 @@ namespace Kassa
                                             if (SysProgKey == Key.AbrMachineName ||
                                                 SysProgKey == Key.KassenID ||
                                                 SysProgKey == Key.ExportPfad ||
+                                                SysProgKey == Key.ExportFTPCredentials ||
                                                 SysProgKey == Key.UID_Nummer ||
                                                 SysProgKey == Key.OnScreen ||
                                                 SysProgKey == Key.AfterExport)
