@@ -47,7 +47,7 @@ namespace Kassa {
             if (m.Msg == WM_NCHITTEST) {
                 // LParam holds screen coordinates; they are mapped into the parent's space because
                 // Left, Top, Right and Bottom are parent-relative.
-                Point p = new Point(m.LParam.ToInt32());
+                Point p = new Point((int)m.LParam.ToInt64());
                 p = Parent.PointToClient(p);
                 // Anywhere outside the resize strips counts as the caption, so dragging the body
                 // moves the control.
