@@ -84,6 +84,16 @@ namespace BrineVan.Tests
                 Assert.Equal(b.bereich.num, Bon.bereichNumFromRaw(raw));
                 Assert.Equal(b.bereich.art, Bon.bereichArtFromRaw(raw));
             }
+
+            // the server's answer: message, file name and receipt come back
+            SignaturRet ret = new SignaturRet { success = true, signiert = true, strFile = "2026_12_M1_KASSE-1.lfd", bon = bon };
+            ret.AddMessage("Beleg {0} signiert", true, 7);
+            SignaturRet antwort = new SignaturRet();
+            antwort.fromBinary(ret.toBinary());
+            Assert.True(antwort.success && antwort.signiert);
+            Assert.Equal("Beleg 7 signiert", antwort.Message);
+            Assert.Equal(ret.strFile, antwort.strFile);
+            Assert.Equal(Felder(bon), Felder(antwort.bon));
         }
 
         [Fact]

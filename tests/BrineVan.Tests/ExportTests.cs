@@ -182,6 +182,8 @@ namespace BrineVan.Tests
             flags.MonSpaKel = true;
             FileStamm stamm = TestData.Stamm();
             ((StammSparte)stamm.getIStammElement("Sparte", 0, true)).Display = "Getränke";
+            // the receipts' department 1 is deleted from the master data
+            stamm.getStammSparte(1, false).Exist = false;
 
             List<ExportEventArgs> events = Export(stamm, TestData.KassenID, flags);
 
@@ -198,6 +200,8 @@ namespace BrineVan.Tests
             // the export's encoding (Windows-1252 unless the master data asks for UTF-8)
             Assert.Contains(";Getränke", File.ReadAllLines(strTagSpa, Encoding.GetEncoding(1252))[0]);
             Assert.StartsWith(strTag + ";34,90;0,00;", File.ReadAllLines(strTagSpa)[1]);
+            // the deleted department gets no column without a heading
+            Assert.All(File.ReadAllLines(strTagSpa), z => Assert.Equal(File.ReadAllLines(strTagSpa)[0].Split(';').Length, z.Split(';').Length));
             string strMonSpa = Path.Combine(strZiel, "Sparten", "KASSE-1_" + strMonat + "_MonSparten_M1.csv");
             AssertGeschrieben(events, strMonSpa);
             Assert.StartsWith(strTag.Substring(0, 7) + ";34,90;0,00;", File.ReadAllLines(strMonSpa)[1]);

@@ -84,6 +84,10 @@ namespace BrineVan.Tests
             Assert.Equal(new long[] { 0, 1250, 990, 4000 }, liste.Select(b => b.BetragGesamt).ToArray());
             Assert.Equal(summen.Select(b => b.BelegDatumUhrzeit).ToArray(), liste.Select(b => b.BelegDatumUhrzeit).ToArray());
             Assert.All(liste, b => Assert.Equal(lfd, b.FileName));
+
+            // the raw lines of two months are read one after the other
+            int nZeilen = Alle(lfd).Count;
+            Assert.Equal(2 * nZeilen, FileBon.getBonlist(new AbrFilter { abrTyp = AbrTyp.ALLES, strMonate = new[] { lfd, lfd } }).Count);
         }
 
         [Theory]
@@ -145,6 +149,10 @@ namespace BrineVan.Tests
             var filter = new DetailItem { typ = DetailItem.Typ.Filter };
             Assert.Equal(0, sort.Compare(filter, new DetailItem { typ = DetailItem.Typ.Filter }));
             Assert.Equal(-1, sort.Compare(filter, new DetailItem()));
+
+            // a weighed article: 3000 kg at 10,00 a kg are 30000,00
+            Bon waage = new Bon(Bon.BonArt.Bar, Bon.Zeile.BonZeile, "Käse", 0) { TPLU_RC = true, Stk = 3000000, EPreis = 1000, PL_STK3KOM = true };
+            Assert.Equal(3000000, new DetailItem(waage).Betrag(false));
 
             // a month file from the future refuses the closing, and only that one
             TestData.Journal(strDir);

@@ -305,6 +305,8 @@ namespace BrineVan.Tests
         {
             string ziel = Path.Combine(strDir, "Ziel");
             Directory.CreateDirectory(ziel);
+            // a section whose name holds ours keeps its own settings
+            File.WriteAllLines(strIni, new[] { "[BrineVan2]", "LANTAZOPath = /anders" });
 
             MitFenster(form =>
             {
@@ -314,6 +316,7 @@ namespace BrineVan.Tests
             Globals.iniVar = new IniVars();
             Globals.ReadIni();
             Assert.Equal(ziel, Globals.iniVar.LANTAZOPath);
+            Assert.Equal(new[] { "[BrineVan2]", "LANTAZOPath = /anders" }, File.ReadAllLines(strIni).Take(2));
         }
 
         [Fact]

@@ -144,6 +144,15 @@ namespace BrineVan.Tests
             Assert.Equal(mobile.ToString(), zurueck.ToString());
             Assert.Equal("a,b", zurueck.PWD);
 
+            // a copy, as an import replaces an entry, keeps the text and the set-up
+            StammSystem kopie = new StammSystem { bLocal = ftp.bLocal };
+            kopie.Default(StammSystem.Key.ExportFTPCredentials);
+            kopie.Copy(ftp);
+            Assert.Equal("kasse@ftp.example", kopie.strValue);
+            StammSystem mobKopie = new StammSystem(StammSystem.Key.Mobile, true);
+            mobKopie.Copy(new StammSystem(StammSystem.Key.Mobile, true) { mobile = mobile });
+            Assert.Equal(mobile.ToString(), mobKopie.mobile.ToString());
+
             XML_ImportSetup xml = new XML_ImportSetup();
             xml.Default();
             xml.FremdImportPath = "/kassa/import, alt/";
@@ -164,6 +173,61 @@ namespace BrineVan.Tests
                 section, true, 0, 10);
             Assert.False(drin.Exist);
             Assert.True(draussen.Exist);
+        }
+
+        [Fact]
+        public void KassaFO_AbfrageSchliesstKeinenAusfall_KopieNimmtDenSchluessel()
+        {
+            FileStamm stamm = new FileStamm();
+            stamm.Init();
+            DatenKassaFO fo = new DatenKassaFO(stamm);
+            DateTime beginn = fo.Ausfall_begin(true);
+            // a query of the open outage leaves its end unset; the test flag sets it
+            Assert.Equal(new DateTime(0), fo.Ausfall_ende());
+            Assert.Equal(new DateTime(0), fo.getDate(StammKassaFO.Key.Ausfall_ende));
+            Assert.True(fo.Ausfall_ende(true) >= beginn);
+
+            StammKassaFO ziel = new StammKassaFO(StammKassaFO.Key.Workstation) { strValue = "PC1" };
+            ziel.Copy(new StammKassaFO(StammKassaFO.Key.FA_Nummer) { strValue = "123" });
+            Assert.Equal(StammKassaFO.Key.FA_Nummer, ziel.key);
+            Assert.Equal("123", ziel.strValue);
+        }
+
+        [Fact]
+        public void Prg_DefekteZeileKurzeImportzeileUndGesperrteDatei()
+        {
+            string file = Datei("Defekt");
+            FileStamm stamm = Neu(file);
+            StammSparte spa = (StammSparte)stamm.getIStammElement("Sparte", 2, true);
+            spa.Display = "Getränke";
+            spa.Exist = true;
+            stamm.Save("Sparte");
+
+            // a system line without a separator skips that line only
+            File.WriteAllLines(file, new[] { "[System]", StammSystem.strCsvHead, "kaputt" }.Concat(File.ReadAllLines(file)));
+            FileStamm geladen = Neu(file);
+            geladen.Load("");
+            Assert.Equal("Getränke", ((StammSparte)geladen.getIStammElement("Sparte", 2, false)).Display);
+
+            // an import that fails on a short row reloads the section, so the next save keeps it
+            string csv = Path.Combine(strDir, "kurz.csv");
+            File.WriteAllLines(csv, new[] { StammSparte.strCsvHead, "1;True" });
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.OfType<MyMessageBox>().ToList().ForEach(b => b.Close());
+            timer.Start();
+            stamm.Import(csv, "Sparte", StammSparte.strCsvHead);
+            timer.Stop();
+            Assert.True(stamm.getIStammElement("Sparte", 2, false).Exist);
+
+            // a save while the file is locked writes nothing, and the next one writes again
+            spa = (StammSparte)stamm.getIStammElement("Sparte", 2, false);
+            spa.Display = "Speisen";
+            using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                stamm.Save("Sparte");
+            }
+            stamm.Save("Sparte");
+            Assert.Contains(File.ReadAllLines(file), l => l.EndsWith(";Speisen"));
         }
 
         [Fact]

@@ -606,7 +606,7 @@ namespace BrineVan
 					// silently.
 					if ( NextBeleg+1<nextBelegNummer ) 
 					{
-						listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Belegnummer erwartet: {3}" , i+1, nextBelegNummer, depobj.strBelegDatum, NextBeleg ));
+						listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Belegnummer erwartet: {3}" , i+1, nextBelegNummer, depobj.strBelegDatum, NextBeleg+1 ));
 						
 						listProtokoll.SelectedIndex = listProtokoll.Items.Count - 1;
 					}
@@ -636,8 +636,8 @@ namespace BrineVan
 				if ( depobj.arrLANTAZO[10] == "STO" )
 				{
 					// STO receipts add their sum to the running total without comparing it to the
-					// counter they carry.
-					LastUmsatz+=depobj.SumBetrag;
+					// counter they carry. Before the first baseline there is no total to add to.
+					if ( LastUmsatz >= 0 ) LastUmsatz+=depobj.SumBetrag;
 					continue;
 				}
 				if ( LastUmsatz < 0 )

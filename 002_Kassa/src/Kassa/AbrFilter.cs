@@ -253,8 +253,7 @@ namespace Kassa
         }
 
         /// <summary>
-        /// True if any restriction is active. Price level counts here only above 0, though 0 is a
-        /// valid level elsewhere.
+        /// True if any restriction is active. Price level 0 is a valid level, as in the checks below.
         /// </summary>
         public bool IsFilter()
         {
@@ -268,7 +267,7 @@ namespace Kassa
                 return true;
             else if (!bBar || !bStorno || !bHaus || !bTraining)
                 return true;
-            else if (nPreisEbene > 0)
+            else if (nPreisEbene >= 0)
                 return true;
             else if (nVK >= 0)
                 return true;

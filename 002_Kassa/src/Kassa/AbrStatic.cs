@@ -695,9 +695,8 @@ namespace Kassa {
 
         public long Betrag(Boolean bNetto) {
             // With STK3KOM, Stk is in thousandths, and 500 rounds half up. Example: Stk 1250 and
-            // price 399 gives (498750+500)/1000 = 499. This is int arithmetic and can overflow
-            // before the widening to long.
-            long nBetrag = (Stk * _EPreis + (STK3KOM ? 500 : 0)) / (STK3KOM ? 1000 : 1);
+            // price 399 gives (498750+500)/1000 = 499. The product is taken in long.
+            long nBetrag = ((long)Stk * _EPreis + (STK3KOM ? 500 : 0)) / (STK3KOM ? 1000 : 1);
 
             // Umrechnen wenn der Preis nicht passend ist
             if (bNetto && !PL_NETTO) {
@@ -974,14 +973,14 @@ namespace Kassa {
                     }
                 }
                 if (sort == Sort.MENGE) {
-                    int Mnga, Mngb;
-                    // Quantity is compared in whole units. Weights below one unit count as 0 and
-                    // fall through to the PLU.
-                    Mnga = a.Stk / (a.STK3KOM ? 1000 : 1);
-                    Mngb = b.Stk / (b.STK3KOM ? 1000 : 1);
+                    long Mnga, Mngb;
+                    // Quantity is compared in thousandths, so weights with decimals keep their
+                    // order.
+                    Mnga = a.Stk * (a.STK3KOM ? 1L : 1000L);
+                    Mngb = b.Stk * (b.STK3KOM ? 1L : 1000L);
                     // Larger quantities come first in ascending order.
                     if (Mnga != Mngb) {
-                        return (Mngb - Mnga);
+                        return Mngb.CompareTo(Mnga);
                     }
                     if (x.PluNummer != y.PluNummer) {
                         return (x.PluNummer - y.PluNummer);
@@ -1010,9 +1009,7 @@ namespace Kassa {
                 }
                 if (sort == Sort.SUMME) {
                     if (a.Betrag(a.PL_NETTO) != b.Betrag(b.PL_NETTO)) {
-                        // The difference is cast from long to int and can change sign for very
-                        // large amounts.
-                        return (int)(b.Betrag(b.PL_NETTO) - a.Betrag(a.PL_NETTO));
+                        return b.Betrag(b.PL_NETTO).CompareTo(a.Betrag(a.PL_NETTO));
                     }
                     if (x.PluNummer != y.PluNummer) {
                         return (x.PluNummer - y.PluNummer);

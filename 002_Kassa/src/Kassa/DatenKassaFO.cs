@@ -280,11 +280,13 @@ namespace Kassa
         public DateTime Ausfall_ende(bool bTest = false) {
             DateTime d;
             d = getDate(StammKassaFO.Key.Ausfall_ende);
-            // Runs on every call, not only in a test. An end that is unset or earlier than the
-            // begin, the restart or the registration is moved to now and stored.
-            if (d == new DateTime(0) || d < getDate(StammKassaFO.Key.Ausfall_begin) || d < getDate(StammKassaFO.Key.Wiederinbetrieb) || d < getDate(StammKassaFO.Key.Registrierung))
-            {
-                setDate(StammKassaFO.Key.Ausfall_ende, DateTime.Now);
+            if (bTest) {
+                // With bTest an end that is unset or earlier than the begin, the restart or the
+                // registration is moved to now and stored.
+                if (d == new DateTime(0) || d < getDate(StammKassaFO.Key.Ausfall_begin) || d < getDate(StammKassaFO.Key.Wiederinbetrieb) || d < getDate(StammKassaFO.Key.Registrierung))
+                {
+                    setDate(StammKassaFO.Key.Ausfall_ende, DateTime.Now);
+                }
             }
             return getDate(StammKassaFO.Key.Ausfall_ende);
         }

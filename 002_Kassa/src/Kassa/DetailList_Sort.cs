@@ -121,14 +121,14 @@ namespace Kassa
 
       if (sort == Sort.MENGE)  //wird nach Menge sortiert ........
       {
-        int xx, yy;
-        // Quantities flagged STK3KOM are stored with three decimals; dividing by 1000 compares
-        // whole units, so 2500 (2.5) counts as 2 and ties with a plain 2.
-        xx = (x.Stk / (x.STK3KOM ? 1000 : 1));
-        yy = (y.Stk / (y.STK3KOM ? 1000 : 1));
+        long xx, yy;
+        // Quantities flagged STK3KOM are stored with three decimals, so both are compared in
+        // thousandths: 2500 (2.5) lies above a plain 2 (2000).
+        xx = (x.Stk * (x.STK3KOM ? 1L : 1000L));
+        yy = (y.Stk * (y.STK3KOM ? 1L : 1000L));
         // Reversed operands put the largest quantity first, unlike every other key, which sorts
         // ascending.
-        if (xx != yy) { return (yy - xx); }
+        if (xx != yy) { return yy.CompareTo(xx); }
         if (x.PluNummer != y.PluNummer) { return (x.PluNummer - y.PluNummer); }
         if (x.SpaNummer != y.SpaNummer) { return (x.SpaNummer - y.SpaNummer); }
         if (x.PreisEbene != y.PreisEbene) { return (x.PreisEbene - y.PreisEbene); }
@@ -141,9 +141,7 @@ namespace Kassa
 
       if (sort == Sort.SUMME) //summe
       {
-        // The difference is cast to int, so an amount difference below 1 truncates to 0 and the
-        // two rows count as equal here; they never reach the tie-breakers below.
-        if (x.BetragEPreis != y.BetragEPreis) { return ((int)(x.BetragEPreis - y.BetragEPreis)); }
+        if (x.BetragEPreis != y.BetragEPreis) { return x.BetragEPreis.CompareTo(y.BetragEPreis); }
         if (x.PluNummer != y.PluNummer) { return (x.PluNummer - y.PluNummer); }
         if (x.SpaNummer != y.SpaNummer) { return (x.SpaNummer - y.SpaNummer); }
         if (x.PreisEbene != y.PreisEbene) { return (x.PreisEbene - y.PreisEbene); }

@@ -151,9 +151,8 @@ namespace Kassa
       if(a == null) return b == null ? 0 : -1;
       if(b == null) return 1;
 
-      // Filter rows sort before all others; if both are filters, the first one wins, so the order
-      // among filters is not symmetric.
-      if(a.typ==LagerItem.Typ.Filter) return -1;
+      // Filter rows sort before all others; two filter rows are equal.
+      if(a.typ==LagerItem.Typ.Filter) return b.typ==LagerItem.Typ.Filter ? 0 : -1;
       if(b.typ==LagerItem.Typ.Filter) return 1;
 
       if(bTaeglich)
@@ -518,8 +517,10 @@ namespace Kassa
         System.Threading.Thread AbreThread = new System.Threading.Thread(()=>{ AbrThread(abrMode,null,param);});
         AbreThread.Start();
 
-        // Blocks here while the worker runs and reports into the dialog.
+        // Blocks here while the worker runs and reports into the dialog. A closed dialog stops
+        // the worker at its next step, and the result is read once it has ended.
         dlgFortschritt.MessageBox(winParent,null,System.Windows.Forms.MessageBoxButtons.AbortRetryIgnore);
+        AbreThread.Join();
       }
       else
       {
@@ -784,8 +785,9 @@ namespace Kassa
       }
       catch(Exception e_one)
       {
-        // Errors are only logged; the result below is still set to success.
+        // Errors are logged, and the closing counts as failed.
         Globals.KassaLog.ErrorFormat(@"AbrThreadEinzel: Exception: "+e_one.Message);
+        return false;
       }
       bAbrResult = true;
       return true;
@@ -822,7 +824,7 @@ namespace Kassa
       string strText = bon.Text;
       if(!string.IsNullOrEmpty(strText) && bIgnoreGutscheinNummer)
       { int nPos = strText.IndexOf('<'); 
-        if(nPos >= 0) strText = strText.Substring(0,nPos-1); }
+        if(nPos >= 0) strText = strText.Substring(0,Math.Max(nPos-1,0)); }
 
       zahlArt = bon.zahlArt; 
       // The receipt text is used only on payment or receipt-end lines; otherwise the payment type

@@ -580,7 +580,7 @@ namespace Kassa
                 }
                 // Number and signature chain come from the last numbered line, because the closing
                 // may have ended with an unnumbered line.
-                if ( lastBon.BelegNummer == 0 )
+                if ( lastBon != null && lastBon.BelegNummer == 0 )
                 {
                     Bon nullbon = LastBon(lastMonthFile, LastFilter.BelegNr);
                     if (nullbon != null)
@@ -588,7 +588,7 @@ namespace Kassa
                         lastBon = nullbon;
                     }
                 }
-                if ( lastBon.bonArt != Bon.BonArt.none )
+                if ( lastBon != null && lastBon.bonArt != Bon.BonArt.none )
                 {
                     BonUebertrag.ZeileArt = Bon.Zeile.BonEinzel;
                     BonUebertrag.KassenID = lastBon.KassenID;
@@ -1265,7 +1265,7 @@ namespace Kassa
                 }
                 else
                 {
-                    retList = tmpList;
+                    retList.AddRange(tmpList);
                 }
             }
             if (filter.abrTyp == AbrTyp.BONLIST)
@@ -1493,11 +1493,13 @@ namespace Kassa
                                     nBelegnummer++;
                                 le.Add(strType + nBelegnummer.ToString());
                             }
-                            // The whole file is rewritten from offset 0. Because lines only ever
-                            // grow or stay the same length, no trailing data remains.
+                            // The whole file is rewritten from offset 0 and cut after the last
+                            // line, since a reset can shorten a line.
                             outFile.Seek(0, SeekOrigin.Begin);
                             StreamWriter writer = new StreamWriter(outFile);
                             foreach (String lf in le) writer.WriteLine(lf);
+                            writer.Flush();
+                            outFile.SetLength(outFile.Position);
                             writer.Close();
                         }
                     }
@@ -1692,7 +1694,7 @@ namespace Kassa
                     // month exists is a new file created.
                     if (art == FileBon.BonArt.BelegAuto)
                     {
-                        if (lastMon != null)
+                        if (!string.IsNullOrEmpty(lastMon))
                         {
                             FileName = lastMon;
                         }
@@ -1819,12 +1821,12 @@ namespace Kassa
         {
             SignaturRet ret = new SignaturRet();
             Bon EndBon = new Bon(Bon.BonArt.none, Bon.Zeile.BonZeile, "", 0);
+            Stream outFile = null;
 
             // EndBon aus Datei lesen
             // und Dateiversion checken
             try
             {
-                Stream outFile;
                 if (!System.IO.File.Exists(FileName))
                 {
                     string pfad = Path.GetDirectoryName(FileName);
@@ -2151,6 +2153,11 @@ namespace Kassa
                 ret.AddMessage(strError, false);
                 ret.ShortMessage = ex.Message;
                 Log(strError);
+            }
+            finally
+            {
+                // An early return or an error also releases the exclusively opened journal.
+                outFile?.Close();
             }
             return ret;
         }

@@ -244,8 +244,10 @@ namespace Kassa
                     sender.Close();
                     return res;
                 }
-                int bytes = sender.Receive(bufRd);
-                res.Write(bufRd, 0, bytes);
+                // The reply is read until the server closes, as it may come in several parts.
+                int bytes;
+                while ((bytes = sender.Receive(bufRd)) > 0)
+                    res.Write(bufRd, 0, bytes);
                 sender.Shutdown(SocketShutdown.Both);
                 sender.Close();
             }
@@ -255,6 +257,7 @@ namespace Kassa
                 string logMessage = string.Format("FileBonThread:CallServer(\"{0}\",\"{1}\" \n{2} ({3:x}) {4}", strWorkstation, strHeader, e.GetType(), hr, e.Message);
                 retMessage += "\n" + logMessage;
                 Log(logMessage);
+                sender.Close();
             }
 
             return res;                
@@ -263,7 +266,8 @@ namespace Kassa
         public bool IsAktiv()
         {
             if ((TCP_Thread == null) || (!TCP_Thread.IsAlive)) return false;
-            return (TCP_Thread.ThreadState == ThreadState.Running);
+            // The worker spends most of its time polling or sleeping.
+            return (TCP_Thread.ThreadState == ThreadState.Running || TCP_Thread.ThreadState == ThreadState.WaitSleepJoin);
         }
         public bool Start(bool bIsServer)
         {
@@ -322,6 +326,7 @@ namespace Kassa
             {
                 IPEndPoint localEndPoint;
                 Socket listener;
+                Socket handler = null;
                 try
                 {
                     localEndPoint = new IPEndPoint(IPAddress.IPv6Any, 24154);
@@ -357,7 +362,7 @@ namespace Kassa
                             Thread.Sleep(100);
                             continue;
                         }
-                        Socket handler = listener.Accept();
+                        handler = listener.Accept();
 
                         bool bStartValid = false;
                         byte[] bytes = new Byte[1024];
@@ -378,6 +383,7 @@ namespace Kassa
                                 BereichArt ba;
                                 if (!Enum.TryParse<BereichArt>(header[1], out ba))
                                 {
+                                    handler.Close();
                                     continue;
                                 }
                                 byte[] r = BitConverter.GetBytes(FileBon.NeueBelegNummer(header[1], header[2].Trim(), true, false, 0));
@@ -392,6 +398,7 @@ namespace Kassa
                                 BereichArt ba;
                                 if (!Enum.TryParse<BereichArt>(header[1], out ba))
                                 {
+                                    handler.Close();
                                     continue;
                                 }
                                 long expectedBelegNummer = 0;
@@ -479,6 +486,7 @@ namespace Kassa
                     {
                         listener.Close();
                     }
+                    handler?.Close();
                     if (_shouldStop) break;
                     Thread.Sleep(200);
                 }

@@ -196,7 +196,7 @@ namespace Kassa
                                     + (((long)raw[nOff + 4]) << 32);
             }
             nOff += 5;
-            if (ret > 0x8000000000) ret = ret - 0x10000000000;
+            if (ret >= 0x8000000000) ret = ret - 0x10000000000;
             return ret;
         }
         public static void d5word(byte[] raw, long d, ref int nOff)

@@ -462,9 +462,10 @@ namespace Kassa
                 }
 
                 // Only entries within [nMin, nMax] take part. If none qualify, the whole list is
-                // used.
-                int iStart = prg.Daten.FindIndex(p => (p.Index >= nMin) && ((bFilterEnable == false) || p.Enable));
-                int iEnde = prg.Daten.FindLastIndex(p => (p.Index <= nMax) && ((bFilterEnable == false) || p.Enable));
+                // used. Entries that do not exist, or are disabled under bFilterEnable, are passed
+                // over.
+                int iStart = prg.Daten.FindIndex(p => (p.Index >= nMin) && p.Exist && ((bFilterEnable == false) || p.Enable));
+                int iEnde = prg.Daten.FindLastIndex(p => (p.Index <= nMax) && p.Exist && ((bFilterEnable == false) || p.Enable));
 
                 if (iEnde < 0)
                 {
@@ -484,6 +485,10 @@ namespace Kassa
                     // If there is none, the step wraps to the last entry.
                     for (int ii = iStart; ii <= iEnde; ii++)
                     {
+                        if (!prg.Daten[ii].Exist || (bFilterEnable && !prg.Daten[ii].Enable))
+                        {
+                            continue;
+                        }
                         if (prg.Daten[ii].Index < nIndex)
                         {
                             nMerk = ii;
@@ -503,6 +508,10 @@ namespace Kassa
                     // down is the next one. If there is none, the step wraps to the first.
                     for (int ii = iEnde; ii >= iStart; ii--)
                     {
+                        if (!prg.Daten[ii].Exist || (bFilterEnable && !prg.Daten[ii].Enable))
+                        {
+                            continue;
+                        }
                         if (prg.Daten[ii].Index > nIndex)
                         {
                             nMerk = ii;
@@ -1240,7 +1249,7 @@ namespace Kassa
                 }
                 catch (Exception)
                 {
-                    Globals.KassaLog.Error("Load Stamm().PROG.Load: '" + strAktSection + "' unbekannter key: '" + line[1] + "'");
+                    Globals.KassaLog.Error("Load Stamm().PROG.Load: '" + strAktSection + "' unbekannter key: '" + strLine + "'");
                     continue;
                 }
 
@@ -1321,7 +1330,7 @@ namespace Kassa
                 }
                 catch (Exception)
                 {
-                    Globals.KassaLog.ErrorFormat("PROG.Load: '" + strAktSection + "' ungueltiger StammSmartCard.Key: " + line[1]);
+                    Globals.KassaLog.ErrorFormat("PROG.Load: '" + strAktSection + "' ungueltiger StammSmartCard.Key: " + strLine);
                     continue;
                 }
 
@@ -2001,8 +2010,8 @@ namespace Kassa
 
         /// <summary>
         /// Reads a file in the export encoding and imports it. If anything was imported, the
-        /// section is saved. Otherwise it is reloaded from disk, dropping the deletion flags set by
-        /// ImportInit.
+        /// section is saved. Otherwise, or when the import fails, it is reloaded from disk,
+        /// dropping the deletion flags set by ImportInit.
         /// </summary>
         public int Import(string file, string section, string head, bool bVorherLoeschen = true, int nMin = -1, int nMax = -1)
         {
@@ -2035,6 +2044,7 @@ namespace Kassa
             {
                 Globals.KassaLog.ErrorFormat(string.Format("FileStamm.Import {0} Section: {1} Replace:{2}\n{3}",
                                                     file, section, bVorherLoeschen, ex.Message));
+                this.Load(section);
                 MyMessageBox.Show(null, ex.Message, MessageBoxButtons.OK, false);
             }
 
@@ -2333,18 +2343,18 @@ namespace Kassa
 
             var strTempName = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(FileName) + (".tmp"));
 
-            if (File.Exists(FileName))
-            {
-                // The temp file starts as a copy of the current file, so WritePrg can keep the
-                // sections it does not rewrite.
-                File.Copy(FileName, strTempName, true);
-            }
-
             bool bChanged = false;
             bool bWritten = false;
 
             try
             {
+                if (File.Exists(FileName))
+                {
+                    // The temp file starts as a copy of the current file, so WritePrg can keep the
+                    // sections it does not rewrite. A failed copy skips the write.
+                    File.Copy(FileName, strTempName, true);
+                }
+
                 bWritten = _Save(strTempName, strSection, out bChanged);
             }
 
@@ -3348,9 +3358,13 @@ namespace Kassa
         {
             if (nSeite >= 0)
             {
-                // With bReturnDefault false a missing page returns null here, and reading TastOff
-                // from it throws.
-                int tastOff = getStammSeite(nSeite, bReturnDefault).TastOff;
+                // With bReturnDefault false a missing page has no key.
+                StammSeite seite = getStammSeite(nSeite, bReturnDefault);
+                if (seite == null)
+                {
+                    return null;
+                }
+                int tastOff = seite.TastOff;
                 int nIndex = tastOff + (nY * 10) + (nX);
                 return this.getStammTaste(nIndex, false, bReturnDefault);
             }

@@ -37,8 +37,6 @@ namespace Kassa
         public static void ReadIni()
         {
             IniFile.ParseDict(IniFile.Read(IniFile.getFileName(), strIniSection, IniFile.MakeDict(iniVar)), iniVar);
-            // IniFile.Read cuts a value at its next "=", which drops the Base64 padding of the key.
-            iniVar.base64Pass = iniVar.base64Pass.PadRight((iniVar.base64Pass.Length + 3) / 4 * 4, '=');
         }
 
         public static void SaveIni()

@@ -88,7 +88,7 @@ namespace Kassa
 
         public static float szSumme(Graphics g, Font font, bool bEuro)
         {
-            return g.MeasureString(bEuro ? "  -000.000,00" : "  -000.000,00€", font).Width;
+            return g.MeasureString(bEuro ? "  -000.000,00€" : "  -000.000,00", font).Width;
         }
         /// <summary>
         /// Breite einer Belegnummer (0000000000)
@@ -137,15 +137,19 @@ namespace Kassa
                         else
                         {
                             
-                           // A single word wider than the width is cut at the longest prefix that
-                           // fits. The rest becomes the start of the next line.
+                           // A single word wider than the width ends the current line and is cut at
+                           // the longest prefix that fits, again while the rest is too wide. The
+                           // last rest becomes the start of the next line.
+                           if (s.Trim().Length > 0)
+                               ret.Add(s.Trim());
                            for (int n2=ar[n1].Length;n2>0;n2--)
                             {
                                 if (g.MeasureString(ar[n1].Substring(0, n2), f).Width < width)
                                 {
-                                    ret.Add((s + " " + ar[n1].Substring(0, n2)).Trim());
+                                    ret.Add(ar[n1].Substring(0, n2));
                                     s = ar[n1].Substring(n2);
-                                    break;
+                                    ar[n1] = s;
+                                    n2 = g.MeasureString(s, f).Width < width ? 0 : s.Length + 1;
 
                                 }
 
@@ -228,7 +232,8 @@ namespace Kassa
 
             // Drawing is clipped to the target rectangle so long text cannot spill into
             // neighbouring entries.
-            g.Clip = new Region(new Rectangle((int) left, (int) top, (int)(right-left), (int)(bottom-top)));
+            using (Region rgn = new Region(new Rectangle((int) left, (int) top, (int)(right-left), (int)(bottom-top))))
+                g.Clip = rgn;
 
             foreach (String str in strs)
             {

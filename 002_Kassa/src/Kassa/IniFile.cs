@@ -37,10 +37,9 @@ namespace Kassa
             {
                 if (zl.Contains("["))
                 {
-                    // This is a case-insensitive substring test on any line holding "[", so
-                    // Section "Kasse" also matches "[Kassen]" or a value line with a bracket in
-                    // it.
-                    if (zl.ToUpper().Contains(Section.ToUpper()))
+                    // The whole header must match, ignoring case, with or without brackets in
+                    // Section.
+                    if (zl.Trim().Equals(Section.StartsWith("[") ? Section : "[" + Section + "]", StringComparison.InvariantCultureIgnoreCase))
                     {
                         return true;
                     }
@@ -79,9 +78,8 @@ namespace Kassa
                 }
                 if (readval)
                 {
-                    // Only the text between the first and second "=" is kept, so a value that
-                    // itself holds "=" is cut short.
-                    string[] s = zl.Split("=".ToCharArray());
+                    // Only the first "=" separates, so a value may itself hold "=".
+                    string[] s = zl.Split("=".ToCharArray(), 2);
                     if (s.Length >= 2)
                     {
                         // Only keys already in the dictionary are filled; unknown keys in the file
@@ -100,13 +98,14 @@ namespace Kassa
         /// </summary>
         public static void Save(string strIniFile, string Section, Dictionary<string, string> val)
         {
+            Stream IniFileStream = null;
             try
             {
                 bool found_section = false;
                 List<string> lines = new List<string>();
                 // The file is opened with FileShare.None so no other writer can slip in between
                 // reading and rewriting.
-                Stream IniFileStream = SafeReadWrite.Open(strIniFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                IniFileStream = SafeReadWrite.Open(strIniFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
                 if (IniFileStream != null)
                 {
                     StreamReader readFile = new StreamReader(IniFileStream, new System.Text.UTF8Encoding(false));
@@ -119,8 +118,9 @@ namespace Kassa
                         {
                             found_ourSection = false;
                             // The whole matching section is replaced by the dictionary contents,
-                            // and its old lines are dropped by found_ourSection.
-                            if (zeile.ToUpper().Contains(Section.ToUpper()))
+                            // and its old lines are dropped by found_ourSection. Only the header
+                            // of this very section matches, ignoring case.
+                            if (zeile.Trim().Equals("[" + Section + "]", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 found_ourSection = true;
                                 lines.Add(zeile);
@@ -174,6 +174,7 @@ namespace Kassa
             }
             catch (Exception ex)
             {
+                IniFileStream?.Close();
                 // The wrapped exception names the file and section; the original is kept as the
                 // inner exception.
                 throw new Exception(string.Format("IniFile Save({0},{1}) {2}", strIniFile, Section, ex.Message), ex);

@@ -77,7 +77,7 @@ namespace Kassa
         /// Parses an amount into cents, splitting on ',', '.', ':' or space. "12" gives 1200,
         /// "12,5" gives 1250, "12,34" gives 1234, "1.234" gives 123400 (three digits after a single
         /// separator count as thousands), and "1.234,56" gives 123456. A leading '-' negates the
-        /// result.
+        /// result. More groups, or a last group longer than these, give false.
         /// </summary>
         public static Boolean tryZiff2Komm(string str, out long result)
         {
@@ -97,7 +97,7 @@ namespace Kassa
             }
 
             string[] parts = str.Split(",.: ".ToCharArray());
-            if (parts.Length == 0)
+            if (parts.Length == 0 || parts.Length > 3)
             {
                 return false;
             }
@@ -111,7 +111,7 @@ namespace Kassa
             {
                 if (parts[0].Length > 0 && !Int64.TryParse(parts[0], out z4))
                     return false;
-                if (parts[1].Length > 0 && !Int64.TryParse(parts[1], out z5))
+                if (parts[1].Length > 3 || parts[1].Length > 0 && !Int64.TryParse(parts[1], out z5))
                     return false;
                 if (parts[1].Length == 3)
                 {
@@ -136,7 +136,7 @@ namespace Kassa
                     return false;
                 if (!Int64.TryParse(parts[1], out z4))
                     return false;
-                if (parts[2].Length > 0 && !Int64.TryParse(parts[2], out z5))
+                if (parts[2].Length > 2 || parts[2].Length > 0 && !Int64.TryParse(parts[2], out z5))
                     return false;
                 result = ((z3 * 1000) * 100 + z4 * 100);
                 if (parts[2].Length == 2)
@@ -301,6 +301,9 @@ namespace Kassa
             long Umsatz = 0;
             for (int j = 0; j < aUmsatz.Length; j++)
                 Umsatz += ((long)aUmsatz[j] << 8 * j);
+            // A negative counter is stored in two's complement, so a set top bit extends the sign.
+            if (aUmsatz.Length > 0 && aUmsatz.Length < 8 && (aUmsatz[aUmsatz.Length - 1] & 0x80) != 0)
+                Umsatz -= 1L << 8 * aUmsatz.Length;
             return Umsatz;
         }
 
@@ -472,10 +475,10 @@ namespace Kassa
             signiert = raw[2] != 0;
             int n = 3;
             int dwLength = FileHelper.dword(raw, ref n);
-            String strmessage = Encoding.UTF8.GetString(raw, n, dwLength);
+            Message = Encoding.UTF8.GetString(raw, n, dwLength);
             n += dwLength;
             dwLength = FileHelper.dword(raw, ref n);
-            String strFile = Encoding.UTF8.GetString(raw, n, dwLength);
+            strFile = Encoding.UTF8.GetString(raw, n, dwLength);
             n += dwLength;
             if (bon == null)
                 bon = new Bon();

@@ -288,10 +288,10 @@ namespace Kassa
                 str+=";"+helper.Ziff2Komm(SteTypBar[i],',');
             for (int i=0; i<SteTypRe.Length; i++) 
                 str+=";"+helper.Ziff2Komm(SteTypRe[i],',');
-            // A department column is written only when it is enabled or holds a positive sum, so a
-            // negative sum in a disabled department drops its column and shifts the ones after it.
+            // A department column is written exactly for the departments of the header, so sales
+            // of any other department get no column.
             for (int i=0; i<SpaSum.Length; i++) {
-                if (SpaEna[i] || SpaSum[i]>0)
+                if (SpaEna[i])
                     str+=";"+helper.Ziff2Komm(SpaSum[i],',');
             }
             return(str);

@@ -66,8 +66,8 @@ namespace Kassa
 			// Default or the previous state set.
 			if (ind[off] >= 0 && str.Length > ind[off]) _Enable = CSV.Bool(str[ind[off]], _Enable); off++; off++;
 			// A row without a Flags column turns the record on, rather than keeping the default
-			// off state.
-			if (ind[off] >= 0 && str.Length > ind[off]) Flags = helper.BitArray(str[ind[off]], Flags.Length); else Enable = true; off++;
+			// off state, unless the row gave its Enable value (two columns back).
+			if (ind[off] >= 0 && str.Length > ind[off]) Flags = helper.BitArray(str[ind[off]], Flags.Length); else if (ind[off - 2] < 0 || str.Length <= ind[off - 2]) Enable = true; off++;
 			if (ind[off] >= 0 && str.Length > ind[off]) Token = helper.Str(str[ind[off]]); off++;
 			if (ind[off] >= 0 && str.Length > ind[off]) _Workstation = helper.Str(str[ind[off]]); off++;
 			if (ind[off] >= 0 && str.Length > ind[off]) _Pfad = helper.Str(str[ind[off]]); off++;

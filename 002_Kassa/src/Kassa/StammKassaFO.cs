@@ -90,7 +90,7 @@ namespace Kassa
 
     public StammKassaFO(int _Index) : base()
     {
-           Default(0);
+           Default(_Index);
     }
 
     public StammKassaFO(Key key) : base() 
@@ -100,7 +100,7 @@ namespace Kassa
 
     public bool Exist{get => true ; set {} }
     public bool Enable { get => true; set { } }
-    public int Index { get => (int) _Key; set { } }
+    public int Index { get => (int) _Key; set { _Key = (Key) value; } }
     public int Min {  get => 0 ; }
     public int Max {  get => -1 ; }
     public int Value { get => _Value; set { _Value = value ; } }

@@ -261,12 +261,12 @@ namespace Kassa
             BEREICH_LISTE = true;
 
             Exist = i < 50;
-            Enable = i < 50;
             Mode = 0;
             IsZiff = false;
             // The index is also passed as the value, so a fresh key gets Value equal to its
-            // position.
+            // position. Init enables the key, so Enable is set after it.
             Init(i, KEY.ID.none, i, 0, "");
+            Enable = i < 50;
             BackColor = DefZi.DefColor(KeyID);
             ForeColor = Color.Black;
             BorderColor = Color.Black;

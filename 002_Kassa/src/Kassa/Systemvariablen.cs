@@ -45,7 +45,7 @@ namespace Kassa
         }
         static public bool IsGlobal(Key k)
         {
-            return (int)k >= (int)Key.AbrMachineName;
+            return (int)k >= (int)Key.AbrMachineName && k != Key.SeiteStartLocal;
         }
         // Key names of the newer version are aliases (below unknown) of the older values; a key
         // is written under its first declared name, so each setting keeps one name in the file.
@@ -259,6 +259,12 @@ namespace Kassa
             SysProgKey = other.SysProgKey;
             BackColor = other.BackColor;
             ctrlColor = new CtrlColor(other.ctrlColor);
+            strValue = other.strValue;
+            mail = other.mail;
+            scanner = other.scanner;
+            mobile = other.mobile;
+            XmlImport = other.XmlImport;
+            bLocal = other.bLocal;
         }
 
         public enum KelEnde { AUTO, BAR, NUMART}

@@ -134,9 +134,10 @@ namespace Kassa
             {
                 VK = VK.Substring(2);
             }
-            // Fields are joined with ";" without quoting, so a value that holds ";" shifts the
-            // columns.
-            Log.writeLog(Server, Platz + ";" + VK + ";" + Aktion + ";" + Wert + ";" + strBediener + ";" + Bereich + ";" + strNumPlu + ";" + strPLU + ";" + Menge + ";" + strEPRS + ";" + Text + ";" + Disp);
+            // Fields are joined with ";". A value that holds ";" is quoted, with its quotes doubled,
+            // so it keeps its column.
+            Func<string, string> q = v => v != null && v.Contains(";") ? "\"" + v.Replace("\"", "\"\"") + "\"" : v;
+            Log.writeLog(Server, q(Platz) + ";" + q(VK) + ";" + q(Aktion) + ";" + q(Wert) + ";" + q(strBediener) + ";" + q(Bereich) + ";" + strNumPlu + ";" + q(strPLU) + ";" + q(Menge) + ";" + q(strEPRS) + ";" + q(Text) + ";" + q(Disp));
         }
     }
 }
