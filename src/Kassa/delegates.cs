@@ -1,5 +1,3 @@
-using log = Kassa.log;
-
 namespace Kassa {
     /// <summary>
     /// Signature for writing one action entry to the activity log.
