@@ -30,7 +30,7 @@ namespace Kassa
 		public bool bLayout { get { return false; } } public bool bLocalFile { get { return false; } }
 		public string CsvHead { get { return strCsvHead; } }
 		public string CsvHeadKurz { get { return strCsvHead; } } public string CsvFlagHead { get { return ""; } }
-		public string toCSVKurz() { return ((IStamm)this).toCSV(); }
+		public string toCSVKurz() { return toCSV(); }
 
 		public void Default(int i)
 		{

@@ -47,7 +47,7 @@ namespace Kassa
 		public bool bLayout { get { return false; } } public bool bLocalFile { get { return false; } }
 		public string CsvHead { get { return strCsvHead; } }
 		public string CsvHeadKurz { get { return strCsvHead; } } public string CsvFlagHead { get { return ""; } }
-		public string toCSVKurz() { return ((IStamm)this).toCSV(); }
+		public string toCSVKurz() { return toCSV(); }
 		/// <summary>
 		/// For example, Value 0 at index 3 gives "Elem 0/3". LstDisplay adds the kind in front,
 		/// giving "Text - Elem 0/3".

@@ -14,7 +14,7 @@ namespace Kassa
 		/// <summary>
 		/// The machine name is part of the section, so each PC keeps its own screen layout.
 		/// </summary>
-		public static string strSection { get { return "ExtScreen - " + Globals.MachinePC; } }
+		public static string strSection { get { return strSectionName + " - " + Globals.MachinePC; } }
 		public const string strCsvHead = "Index;Enable;Flags;Bezeichnung;X;Y;W;H;FontDisplay;ColorDisplay;FontListe;ColorListe;Timeout;URL";
 		private bool _Enable;
 
@@ -34,7 +34,7 @@ namespace Kassa
 		public int posY;
 		public int posW;
 		public int posH;
-		public Font fontDislpay;
+		public Font fontDisplay;
 		public Font fontListe;
 		public CtrlColor colDisplay;
 		public CtrlColor colListe;
@@ -46,7 +46,7 @@ namespace Kassa
 		public string CsvHead { get { return strCsvHead; } }
 		public string CsvHeadKurz { get { return strCsvHead; } }
 		public string CsvFlagHead { get { return ""; } }
-		public string toCSVKurz() { return ((IStamm)this).toCSV(); }
+		public string toCSVKurz() { return toCSV(); }
 
 		public void DefRect() 
 		{ 
@@ -72,13 +72,13 @@ namespace Kassa
 			Bezeichnung = "Ext. Screen";
 			DefRect();
 			FullScreen = false;
-			fontDislpay = new System.Drawing.Font("arial", 20, System.Drawing.FontStyle.Regular);
+			fontDisplay = new System.Drawing.Font("arial", 20, System.Drawing.FontStyle.Regular);
 			fontListe = new System.Drawing.Font("arial", 20, System.Drawing.FontStyle.Regular);
 			colDisplay = new CtrlColor(StammSystem.Key.DisplayLayout);
 			colListe = new CtrlColor(StammSystem.Key.BonListLayout);
 		}
 		public string toCSV() { return string.Format("{0};{1};{2};{3};{4};{5};{6};{7};{8};{9};{10};{11};{12};{13}", 
-			Index, Enable, helper.BitArray(Flags), Bezeichnung, posX, posY, posW, posH, helper.Font(fontDislpay), colDisplay.ToString(), helper.Font(fontListe), colListe.ToString(), nTimeout, URL); 
+			Index, Enable, helper.BitArray(Flags), Bezeichnung, posX, posY, posW, posH, helper.Font(fontDisplay), colDisplay.ToString(), helper.Font(fontListe), colListe.ToString(), nTimeout, URL); 
 		}
 		public void fromCSV(string[] str, int off, int[] ind)
 		{
@@ -95,7 +95,7 @@ namespace Kassa
 			if (str.Length > off) posY = CSV.Int(str[off++], posY);
 			if (str.Length > off) posW = CSV.Int(str[off++], posW);
 			if (str.Length > off) posH = CSV.Int(str[off++], posH);
-			if (str.Length > off) fontDislpay = helper.Font(str[off++], fontDislpay);
+			if (str.Length > off) fontDisplay = helper.Font(str[off++], fontDisplay);
 			if (str.Length > off) colDisplay.FromString(str[off++]);
 			if (str.Length > off) fontListe = helper.Font(str[off++], fontListe);
 			if (str.Length > off) colListe.FromString(str[off++]);
@@ -118,7 +118,7 @@ namespace Kassa
 			posH = a.posH;
 			// Font objects are shared with the source, not duplicated; the colors are copied into
 			// this record's own instances.
-			fontDislpay = a.fontDislpay;
+			fontDisplay = a.fontDisplay;
 			colDisplay.Copy(a.colDisplay);
 			fontListe = a.fontListe;
 			colListe.Copy(a.colListe);
