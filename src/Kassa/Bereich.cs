@@ -296,12 +296,12 @@ namespace Kassa
       // numeric.
       string s = ohneKel(ohnePlatz(num)).Replace('?', ' ').Replace("  ", " ");
       bool bNr = s.All(char.IsDigit);
-      string qn = bNr ? Stamm.BereichName(art, true) : "";
-      if (string.IsNullOrEmpty(qn))
-        qn = s;
+      string strName = bNr ? Stamm.BereichName(art, true) : "";
+      if (string.IsNullOrEmpty(strName))
+        strName = s;
       else
-        qn = qn + " " + s;
-      return qn;
+        strName = strName + " " + s;
+      return strName;
     }
   }
 

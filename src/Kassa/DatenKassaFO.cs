@@ -33,7 +33,7 @@ namespace Kassa
         {
             lock (StammDaten.Prog)
             {
-                string SectionName = "KassaFinanz";
+                string SectionName = StammKassaFO.strSection;
                 IStamm elm = null;
                 ProgListElement pe = StammDaten.getProgListElement(SectionName);
 
@@ -101,8 +101,7 @@ namespace Kassa
             }
             // The default comes from a fresh, unattached element, so reading never adds anything
             // to the stored list.
-            StammKassaFO elm2 = new StammKassaFO(t);
-            return elm2.Value;
+            return new StammKassaFO(t).Value;
         }
         /// <summary>
         /// Wert in StammKassaFO updaten
@@ -154,8 +153,7 @@ namespace Kassa
             {
                 Log("StammKassaFO.getString({0}): \n{1}", Enum.GetName(typeof(StammKassaFO.Key), t), ex.Message);
             }
-            StammKassaFO elm2 = new StammKassaFO(t);
-            return elm2.strValue;
+            return new StammKassaFO(t).strValue;
         }
         /// <summary>
         /// Wert in StammKassaFO updaten

@@ -305,7 +305,7 @@ namespace Kassa
             lastDest = "";
             writer = null;
 
-            String repper = "";
+            String strZeitraum = "";
             if (!bMonFile && lst.Count > 1)
             {
                 // The key Year*1000 + Mon*100 + Tag orders correctly because Tag is below 100 and
@@ -314,31 +314,31 @@ namespace Kassa
                 DetSumme first = ordered.First();
                 DetSumme last = ordered.Last();
                 if (EinzelTag != new DateTime())
-                    repper = String.Format("{0:0000}_{1:00}_{2:00} - {3:0000}_{4:00}_{5:00}", first.Year, first.Mon, first.Tag, last.Year, last.Mon, last.Tag);
+                    strZeitraum = String.Format("{0:0000}_{1:00}_{2:00} - {3:0000}_{4:00}_{5:00}", first.Year, first.Mon, first.Tag, last.Year, last.Mon, last.Tag);
                 else
-                    repper = repper = String.Format("{0:0000}_{1:00} - {2:0000}_{3:00}", first.Year, first.Mon, last.Year, last.Mon);
+                    strZeitraum = String.Format("{0:0000}_{1:00} - {2:0000}_{3:00}", first.Year, first.Mon, last.Year, last.Mon);
             }
-            String filintil = "";
+            String strDateiDatum = "";
             for (int i = 0; i < lst.Count; i++)
             {
-                DetSumme util = lst[i];
+                DetSumme summe = lst[i];
 
-                if (String.IsNullOrEmpty(repper))
+                if (String.IsNullOrEmpty(strZeitraum))
                    if (EinzelTag != new DateTime())
-                       filintil = String.Format("{0:0000}_{1:00}_{2:00}", util.Year, util.Mon, util.Tag);
+                       strDateiDatum = String.Format("{0:0000}_{1:00}_{2:00}", summe.Year, summe.Mon, summe.Tag);
                    else
-                       filintil = String.Format("{0:0000}_{1:00}", util.Year, util.Mon);
+                       strDateiDatum = String.Format("{0:0000}_{1:00}", summe.Year, summe.Mon);
                 else
-                   filintil = repper;
+                   strDateiDatum = strZeitraum;
                    
                 String dPath = Path.Combine(destPath, "Detail");
                     if (bSubDir)
                     {
-                        dPath = Path.Combine(dPath, util.Year.ToString("0000"));
+                        dPath = Path.Combine(dPath, summe.Year.ToString("0000"));
                         if (bMonFile || EinzelTag != new DateTime())
-                            dPath = Path.Combine(dPath, util.Mon.ToString("00"));
+                            dPath = Path.Combine(dPath, summe.Mon.ToString("00"));
                         if (EinzelTag != new DateTime())
-                            dPath = Path.Combine(dPath, util.Tag.ToString("00"));
+                            dPath = Path.Combine(dPath, summe.Tag.ToString("00"));
                     }
                 
                 try
@@ -352,7 +352,7 @@ namespace Kassa
                     // if the path is missing.
                     string error = e.Message;
                 }
-                String destFile = Path.Combine(dPath, ""+KassaID+"_" + filintil + "_" + strFileName + str + ".csv");
+                String destFile = Path.Combine(dPath, ""+KassaID+"_" + strDateiDatum + "_" + strFileName + str + ".csv");
                 
                 if (!expFiles.Exists(s => s.CompareTo(destFile) == 0))
                     expFiles.Add(destFile);
@@ -362,7 +362,7 @@ namespace Kassa
                     writer.WriteLine(strCSVHead);
                 }
 
-                writer.WriteLine(util.CSV());
+                writer.WriteLine(summe.CSV());
             }
 
             // The writer stays open across rows that go into the same file, and is closed only at

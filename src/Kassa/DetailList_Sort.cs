@@ -60,15 +60,15 @@ namespace Kassa
         //Dann zuerst nach Tag, Monat, Jahr... 
         if (x.Year != y.Year)
         {
-          return ((int)(x.Year - y.Year));
+          return (x.Year - y.Year);
         }
         if (x.Month != y.Month)
         {
-          return ((int)(x.Month - y.Month));
+          return (x.Month - y.Month);
         }
         if (x.Day != y.Day)
         {
-          return ((int)(x.Day - y.Day));
+          return (x.Day - y.Day);
         }
       }
 

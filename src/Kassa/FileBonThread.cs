@@ -71,7 +71,7 @@ namespace Kassa
             // erstelle Buffer
             MemoryStream bufWrk = new MemoryStream();
 
-            string strHeader = Enum.GetName(typeof(FileBon.BonArt), aufgabe) + ";" + ((bons != null) ? (bons.Count * 400).ToString() : "") + ";";
+            string strHeader = Enum.GetName(typeof(FileBon.BonArt), aufgabe) + ";" + ((bons != null) ? (bons.Count * Bon.SatzLaenge).ToString() : "") + ";";
             strHeader = strHeader.PadRight(32);
             byte[] header = Encoding.UTF8.GetBytes(strHeader);
             bufWrk.Write(header, 0, 32);
@@ -355,7 +355,7 @@ namespace Kassa
                         logWarnFilter = 0;
                         SignaturRet sret = new SignaturRet();
                         FileBon.BonArt aufgabe = FileBon.BonArt.Beleg;
-                        int nBons = 0;
+                        int nBonBytes = 0;
 
                         if (!listener.Poll(100, SelectMode.SelectRead))
                         {
@@ -412,14 +412,14 @@ namespace Kassa
                             }
                             // Neuer Header interpretieren
                             if (Enum.TryParse<FileBon.BonArt>(header[0], out aufgabe)
-                                && Int32.TryParse(header[1].Trim(), out nBons))
+                                && Int32.TryParse(header[1].Trim(), out nBonBytes))
                             {
                                 // Erwartete Daten im Buffer
                                 bStartValid = true;
                             }
                         }
 
-                        if (!bStartValid || nBons < 400)
+                        if (!bStartValid || nBonBytes < Bon.SatzLaenge)
                         {
                             // alte Version
                             do 
@@ -435,25 +435,25 @@ namespace Kassa
                             bytesRec = handler.Receive(bytes);
                             do
                             {
-                                int nCopy = Math.Min(bytesRec, nBons - nRaw);
+                                int nCopy = Math.Min(bytesRec, nBonBytes - nRaw);
                                 if (nCopy > 0)
                                 {
                                     rawStream.Write(bytes, 0, nCopy);
                                     nRaw += nCopy;
                                 }
                                 bytesRec = handler.Receive(bytes);
-                            } while (bytesRec > 0 && nRaw < nBons);
+                            } while (bytesRec > 0 && nRaw < nBonBytes);
 
                             BonListe _bons = new BonListe();
 
-                            int numBons = Math.Min(nBons / 400, nRaw / 400 + ((nRaw % 400) != 0 ? 1 : 0));
-                            rawStream.SetLength((long)numBons * 400);
+                            int numBons = Math.Min(nBonBytes / Bon.SatzLaenge, nRaw / Bon.SatzLaenge + ((nRaw % Bon.SatzLaenge) != 0 ? 1 : 0));
+                            rawStream.SetLength((long)numBons * Bon.SatzLaenge);
                             byte[] rawBons = rawStream.ToArray();
                             Log("FileBonThread:DoWork() {0} bons empfangen", numBons);
                             for (int i = 0; i < numBons; ++i)
                             {
                                 Bon _bon = new Bon();
-                                _bon.fromBinary(rawBons, i, i * 400, false, false);
+                                _bon.fromBinary(rawBons, i, i * Bon.SatzLaenge, false, false);
                                 _bons.Add(_bon);
                             }
                             sret = BonDaten.AddListe(_bons, aufgabe, true, "", false);

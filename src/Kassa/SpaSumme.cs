@@ -345,37 +345,37 @@ namespace Kassa
 
             SpaSumme totalSum = new SpaSumme();
             writer = new FileHelper(encoding);
-            String repper = "";
+            String strZeitraum = "";
             // When several periods go into non-monthly files, every row shares one file name
             // covering the first to the last date.
             if (!bMonFile && lst.Count > 1)
             {
                 var ordered = lst.OrderBy(l => l.datum);
                 if (EinzelTag != new DateTime())
-                    repper = ordered.First().datum.ToString("yyyy_MM_dd") + " - " + ordered.Last().datum.ToString("yyyy_MM_dd");
+                    strZeitraum = ordered.First().datum.ToString("yyyy_MM_dd") + " - " + ordered.Last().datum.ToString("yyyy_MM_dd");
                 else
-                    repper = ordered.First().datum.ToString("yyyy_MM") + " - " + ordered.Last().datum.ToString("yyyy_MM");
+                    strZeitraum = ordered.First().datum.ToString("yyyy_MM") + " - " + ordered.Last().datum.ToString("yyyy_MM");
             }
-            String filintil = "";
+            String strDateiDatum = "";
             for (int i = 0; i < lst.Count; i++)
             {
-                var util = lst[i];
-                if (String.IsNullOrEmpty(repper))
+                var spa = lst[i];
+                if (String.IsNullOrEmpty(strZeitraum))
                     if (EinzelTag != new DateTime())
-                        filintil = util.datum.ToString("yyyy_MM_dd");
+                        strDateiDatum = spa.datum.ToString("yyyy_MM_dd");
                     else
-                        filintil = util.datum.ToString("yyyy_MM");
+                        strDateiDatum = spa.datum.ToString("yyyy_MM");
                 else
-                    filintil = repper;
+                    strDateiDatum = strZeitraum;
 
                 String dPath = Path.Combine(destPath, "Sparten");
                 if (bSubDir)
                 {
-                    dPath = Path.Combine(dPath, util.datum.Year.ToString("0000"));
+                    dPath = Path.Combine(dPath, spa.datum.Year.ToString("0000"));
                     if (bMonFile || EinzelTag != new DateTime())
-                        dPath = Path.Combine(dPath, util.datum.Month.ToString("00"));
+                        dPath = Path.Combine(dPath, spa.datum.Month.ToString("00"));
                     if (EinzelTag != new DateTime())
-                        dPath = Path.Combine(dPath, util.datum.Day.ToString("00"));
+                        dPath = Path.Combine(dPath, spa.datum.Day.ToString("00"));
                 }
                 try
                 {
@@ -389,7 +389,7 @@ namespace Kassa
                     throw;
                 }
 
-                String destFile = Path.Combine(dPath, KassenID + "_" + filintil + "_" + strFileName + "_" + strMandant + ".csv");
+                String destFile = Path.Combine(dPath, KassenID + "_" + strDateiDatum + "_" + strFileName + "_" + strMandant + ".csv");
 
                 if (!expFiles.Exists(s => s.CompareTo(destFile) == 0))
                     expFiles.Add(destFile);
@@ -401,8 +401,8 @@ namespace Kassa
                     totalSum = new SpaSumme();
                 }
 
-                writer.WriteLine(util.CSV());
-                totalSum.Add(util);
+                writer.WriteLine(spa.CSV());
+                totalSum.Add(spa);
             }
 
             writer.WriteLine(totalSum.CSV("Summen"));

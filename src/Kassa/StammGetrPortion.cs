@@ -173,7 +173,7 @@ namespace Kassa
 
         public void fromCSV(string[] str, int off, int[] ind)
         {
-            bool flag = ind == null;
+            bool bDefault = ind == null;
             if (ind == null)
             {
                 if (HeadInd == null)
@@ -203,7 +203,7 @@ namespace Kassa
                 }
             }
             off++;
-            if (flag)
+            if (bDefault)
             {
                 // The reset to defaults happens only when the caller passed no column map.
                 this.Default(i);

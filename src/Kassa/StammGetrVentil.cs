@@ -277,7 +277,7 @@ namespace Kassa
         /// </summary>
         public void fromCSV(string[] str, int off, int[] ind)
         {
-            bool flag = ind == null;
+            bool bDefault = ind == null;
             if (ind == null)
             {
                 if (HeadInd == null)
@@ -311,7 +311,7 @@ namespace Kassa
                 }
             }
             off++;
-            if (flag)
+            if (bDefault)
             {
                 // Default runs only after the Index is known, so it builds defaults for the right
                 // slot, and the columns read afterwards overwrite them.

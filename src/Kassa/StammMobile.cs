@@ -166,13 +166,13 @@ namespace Kassa
             this.strIP = mobile.strIP;
             this.Drucker = mobile.Drucker;
             this.Bediener = mobile.Bediener;
-            int num = 0;
+            int i = 0;
             // The loop bound is this record's Flags length, so a source with a shorter BitArray
             // makes the indexer throw.
-            while (num < ((this.Flags != null) ? this.Flags.Length : 0))
+            while (i < ((this.Flags != null) ? this.Flags.Length : 0))
             {
-                this.Flags[num] = mobile.Flags[num];
-                num++;
+                this.Flags[i] = mobile.Flags[i];
+                i++;
             }
         }
 
@@ -204,7 +204,7 @@ namespace Kassa
 
         public void fromCSV(string[] str, int off, int[] ind)
         {
-            bool flag = ind == null;
+            bool bDefault = ind == null;
             if (ind == null)
             {
                 if (HeadInd == null)
@@ -232,7 +232,7 @@ namespace Kassa
                 }
             }
             off++;
-            if (flag)
+            if (bDefault)
             {
                 this.Default(i);
             }
