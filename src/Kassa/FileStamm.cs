@@ -251,7 +251,7 @@ namespace Kassa
         public IStamm getIStammElement(string Section, int index, bool bReturnDefault, bool bValue = false)
         {
             // Keeps the requested name for creating a missing section key.
-            var BackUpSize = Section;
+            var strSectionKey = Section;
 
             if (Prog == null)
             {
@@ -309,8 +309,8 @@ namespace Kassa
                 {
                     if (prg == null)
                     {
-                        prg = new ProgListElement(BackUpSize);
-                        Prog.Add(BackUpSize, prg);
+                        prg = new ProgListElement(strSectionKey);
+                        Prog.Add(strSectionKey, prg);
                     }
 
                     akt = newStammFromSection(Section, index);
@@ -790,10 +790,10 @@ namespace Kassa
             // first space to get the base name.
             if (!section.EndsWith("Mobile"))
             {
-                int minus = sectStart.IndexOf(' ');
-                if (minus > 0)
+                int nSpace = sectStart.IndexOf(' ');
+                if (nSpace > 0)
                 {
-                    sectStart = section.Substring(0, minus);
+                    sectStart = section.Substring(0, nSpace);
                 }
             }
             List<string> remSect = new List<string>();
@@ -1614,7 +1614,7 @@ namespace Kassa
             }
 
             int nPlu = -1;
-            int rText = -1;
+            int nText = -1;
 
             for (int ii = 0; ii < columns.Count(); ii++)
             {
@@ -1626,13 +1626,13 @@ namespace Kassa
                 {
                     nPlu = ii;
                 }
-                if (rText < 0 && String.Equals(columns[ii], "TastText", StringComparison.CurrentCultureIgnoreCase))
+                if (nText < 0 && String.Equals(columns[ii], "TastText", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    rText = ii;
+                    nText = ii;
                 }
             }
 
-            if (nPlu < 0 || rText < 0)
+            if (nPlu < 0 || nText < 0)
             {
                 return 0;
             }
@@ -1647,7 +1647,7 @@ namespace Kassa
                 var row = lines[ii].Split(';');
                 int pluNr;
 
-                if (row.Count() > nPlu && row.Count() > rText && int.TryParse(row[nPlu], out pluNr))
+                if (row.Count() > nPlu && row.Count() > nText && int.TryParse(row[nPlu], out pluNr))
                 {
                     progEle.Daten.ForEach(tx =>
                     {
@@ -1655,12 +1655,12 @@ namespace Kassa
 
                         // Key Value is zero-based and the file's PLU number is one-based, so PLU 1
                         // matches Value 0. Only article keys in mode 0 are touched.
-                        if (tast != null && tast.Value + 1 == pluNr && tast.Mode == 0 && tast.KeyID == KEY.ID.FIX_ARTIKEL)
+                        if (tast != null && tast.Value + 1 == pluNr && tast.Mode == (int)ArtikelArt.PLU && tast.KeyID == KEY.ID.FIX_ARTIKEL)
                         {
-                            tast.Text = row[rText];
+                            tast.Text = row[nText];
                             // An empty text marks the key to take its label from the article
                             // again.
-                            tast.TEXT_UEBERNAHME = string.IsNullOrEmpty(row[rText]);
+                            tast.TEXT_UEBERNAHME = string.IsNullOrEmpty(row[nText]);
                             nRet++;
                         }
                     });
@@ -2164,7 +2164,7 @@ namespace Kassa
             /* Ablauf fürs Schreiben */
             // Alle Zeilen der zu schreibenden Section löschen
             // zu schreibende Section am Ende des Files anhängen
-            List<string> lstDeleted = new List<string>();
+            List<string> lstKeepLines = new List<string>();
             StreamReader reader = new StreamReader(iStream, new System.Text.UTF8Encoding(false));
             string actSect = "";
             string strLine = string.Empty;
@@ -2205,27 +2205,27 @@ namespace Kassa
                                 // The empty line and the header are re-emitted for kept sections.
                                 // Blank lines inside a kept block are not copied, because the
                                 // outer check skips empty lines.
-                                lstDeleted.Add("");
-                                lstDeleted.Add("[" + actSect + "]");
+                                lstKeepLines.Add("");
+                                lstKeepLines.Add("[" + actSect + "]");
                             }
                         }
                     }
                     else if (bNotDelete)
                     {
-                        lstDeleted.Add(strLine);
+                        lstKeepLines.Add(strLine);
                     }
                 }
             }
 
             // The file is truncated only after the whole old content has been read into
-            // lstDeleted. The stream is opened with FileShare.None, so no other writer can
+            // lstKeepLines. The stream is opened with FileShare.None, so no other writer can
             // interleave.
             iStream.SetLength(0);
             iStream.Seek(0, SeekOrigin.Begin);
 
             StreamWriter writer = new StreamWriter(iStream, new System.Text.UTF8Encoding(false));
 
-            lstDeleted.ForEach(s =>
+            lstKeepLines.ForEach(s =>
             {
                 writer.WriteLine(s);
             });
@@ -2287,7 +2287,7 @@ namespace Kassa
                         // Keys with KeyID 0 have no content and are left out. Because Init
                         // pre-fills hundreds of empty keys, this keeps the file small, and on
                         // reload missing keys fall back to defaults.
-                        if ((stamm.GetType() == typeof(StammTaste)) && (((prgDat as StammTaste)?.KeyID ?? 0) == 0))
+                        if ((stamm.GetType() == typeof(StammTaste)) && (((prgDat as StammTaste)?.KeyID ?? KEY.ID.none) == KEY.ID.none))
                         {
                             continue;
                         }
@@ -2547,7 +2547,7 @@ namespace Kassa
         /// <summary>
         /// Always writes the non-mobile variant for keys that are not global.
         /// </summary>
-        public void setStammSystemString(StammSystem.Key t, string nValue)
+        public void setStammSystemString(StammSystem.Key t, string strValue)
         {
             StammSystem sys = this.getStammSystem(t, false);
             if (sys == null)
@@ -2555,7 +2555,7 @@ namespace Kassa
                 return;
             }
 
-            sys.strValue = nValue;
+            sys.strValue = strValue;
         }
 
         #endregion
@@ -3329,18 +3329,18 @@ namespace Kassa
         /// </summary>
         public System.Drawing.Font getStammFont(int n, bool bMobile = false, int nSizeFaktor = 900)
         {
-            StammFont tst = (StammFont)this.getIStammElement(bMobile ? StammFont.strSectionMobile : "Font"
+            StammFont font = (StammFont)this.getIStammElement(bMobile ? StammFont.strSectionMobile : "Font"
                                                                                                 , n, true, false);
 
             //temporäre Schriftgröße anpassen
-            float tmpSZfaktor = (float)nSizeFaktor / (float)900;
+            float tmpSZfaktor = (float)nSizeFaktor / 900;
 
-            return tst. GetFont(tmpSZfaktor);
+            return font. GetFont(tmpSZfaktor);
         }
 
-        public bool StammTasteExist(int n, bool b)
+        public bool StammTasteExist(int nIndex, bool bZiffTast)
         {
-            StammTaste tst = this.getStammTaste(n, b, false);
+            StammTaste tst = this.getStammTaste(nIndex, bZiffTast, false);
             return tst != null && tst.Exist;
         }
 
@@ -3364,8 +3364,7 @@ namespace Kassa
                 {
                     return null;
                 }
-                int tastOff = seite.TastOff;
-                int nIndex = tastOff + (nY * 10) + (nX);
+                int nIndex = seite.TastOff + (nY * 10) + (nX);
                 return this.getStammTaste(nIndex, false, bReturnDefault);
             }
 
@@ -3557,8 +3556,8 @@ namespace Kassa
                 // the area is set to show no name.
                 retVal = Stamm.BereichName((BereichArt)taste.Mode, false);
                 if (taste.KeyID == KEY.ID.BEREICH) { return retVal; }
-                var n = Globals.StammDaten.getStammBereich(taste.Mode, false);
-                if (!string.IsNullOrEmpty(retVal) && !(n?.KEINE_BEZ ?? false))
+                var bereich = Globals.StammDaten.getStammBereich(taste.Mode, false);
+                if (!string.IsNullOrEmpty(retVal) && !(bereich?.KEINE_BEZ ?? false))
                 {
                     return string.Format("{0} {1}", retVal, taste.Value + 1);
                 }
@@ -3651,7 +3650,7 @@ namespace Kassa
                 }
                 else if (taste.KeyID == KEY.ID.FKT_ENABLE) // Funktionssteuerung
                 {
-                    IStamm obj = null;
+                    IStamm ziel = null;
                     var retEna = !(taste.TEXT_UEBERNAHME) ? taste.Text : "";
                     string retDefLabel = "";
 
@@ -3660,47 +3659,47 @@ namespace Kassa
                     switch ((EnableArt)taste.Mode)
                     {
                         case EnableArt.PLU:
-                            obj = Globals.StammDaten.getIStammElement("PLU", taste.Value, false, false);
+                            ziel = Globals.StammDaten.getIStammElement("PLU", taste.Value, false, false);
 
-                            if (obj != null)
+                            if (ziel != null)
                             {
-                                retDefLabel = (obj != null ? ((StammPLU)obj).Display : string.Format("PLU {0}", taste.Value + 1));
+                                retDefLabel = (ziel != null ? ((StammPLU)ziel).Display : string.Format("PLU {0}", taste.Value + 1));
                             }
                             break;
                         case EnableArt.Sparte:
-                            obj = Globals.StammDaten.getIStammElement("Sparte", taste.Value, false, false);
+                            ziel = Globals.StammDaten.getIStammElement("Sparte", taste.Value, false, false);
 
-                            if (obj != null)
+                            if (ziel != null)
                             {
-                                retDefLabel = (obj != null ? ((StammSparte)obj).Display : string.Format("Sparte {0}", taste.Value + 1));
+                                retDefLabel = (ziel != null ? ((StammSparte)ziel).Display : string.Format("Sparte {0}", taste.Value + 1));
                             }
                             break;
                         case EnableArt.ZusatzText:
-                            obj = Globals.StammDaten.getIStammElement("Beilage", taste.Value, false, false);
+                            ziel = Globals.StammDaten.getIStammElement("Beilage", taste.Value, false, false);
 
-                            if (obj != null)
+                            if (ziel != null)
                             {
-                                retDefLabel = (obj != null ? ((StammBeilage)obj).Display : string.Format("Text {0}", taste.Value + 1));
+                                retDefLabel = (ziel != null ? ((StammBeilage)ziel).Display : string.Format("Text {0}", taste.Value + 1));
                             }
                             break;
                         case EnableArt.Bediener:
-                            obj = Globals.StammDaten.getIStammElement("Bediener", taste.Value, false, false);
+                            ziel = Globals.StammDaten.getIStammElement("Bediener", taste.Value, false, false);
 
-                            if (obj != null)
+                            if (ziel != null)
                             {
-                                retDefLabel = (obj != null ? ((StammBediener)obj).Display : string.Format("Bediener {0}", taste.Value + 1));
+                                retDefLabel = (ziel != null ? ((StammBediener)ziel).Display : string.Format("Bediener {0}", taste.Value + 1));
                             }
                             break;
                         case EnableArt.Preisebene:
-                            obj = Globals.StammDaten.getIStammElement("Schedule", taste.Value, false, false);
+                            ziel = Globals.StammDaten.getIStammElement("Schedule", taste.Value, false, false);
 
-                            if (obj != null)
+                            if (ziel != null)
                             {
-                                retDefLabel = (obj != null ? ((StammSchedule)obj).Display : string.Format("Preisebene {0}", taste.Value + 1));
+                                retDefLabel = (ziel != null ? ((StammSchedule)ziel).Display : string.Format("Preisebene {0}", taste.Value + 1));
                             }
                             break;
                         case EnableArt.Drucker:
-                            obj = Globals.StammDaten.getIStammElement(StammDrucker.strSection, taste.Value, false, false); // to check if exist and enabled
+                            ziel = Globals.StammDaten.getIStammElement(StammDrucker.strSection, taste.Value, false, false); // to check if exist and enabled
                             retDefLabel = string.Format("Drucker {0}", taste.Value + 1);
                             break;
                         default:
@@ -3712,7 +3711,7 @@ namespace Kassa
                     }
                     if (bAddFkt)
                     {
-                        retEna += "?" + (obj == null ? "undefiniert" : (obj.Enable ? "Aktiv" : "Gesperrt"));
+                        retEna += "?" + (ziel == null ? "undefiniert" : (ziel.Enable ? "Aktiv" : "Gesperrt"));
                     }
 
                     return retEna;
@@ -3836,11 +3835,11 @@ namespace Kassa
             }
 
             strInput = strInput.ToLower();
-            List<IStamm> akt = this.getIStammDaten("Bediener");
+            List<IStamm> lstBediener = this.getIStammDaten("Bediener");
 
-            for (int ii = 0; ii < akt.Count; ii++)
+            for (int ii = 0; ii < lstBediener.Count; ii++)
             {
-                StammBediener kel = (StammBediener)((StammBediener)akt[ii]);
+                StammBediener kel = (StammBediener)lstBediener[ii];
 
                 if (bDallas && kel.KB_DALLAS)
                 {
