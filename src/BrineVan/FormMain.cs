@@ -420,7 +420,7 @@ namespace BrineVan
 				}
 				if ( Path.GetExtension(file) == ".prg" )
 				{
-					var cert=null as X509Certificate2;
+					X509Certificate2 cert=null;
 					Globals.iniVar.CertFile = file;
 					edPRG.Text = file;
 					var stamm = new FileStamm{Prog = new Dictionary<string, ProgListElement>(), FileName = file };
@@ -520,11 +520,11 @@ namespace BrineVan
 			string LantazoDir = Path.Combine(edLANTAZO_Ziel.Text, "LANTAZO");
 			string strLANTAZO_File="";
 			
-			var m_KassaID = cbKassaID.SelectedItem?.ToString() ?? "";
+			var KassaID = cbKassaID.SelectedItem?.ToString() ?? "";
 			
 			// The expected file is "<KassaID>_LANTAZO_<Mandant>.json", leaving out each part and its
 			// underscore when empty.
-			strLANTAZO_File = (m_KassaID.Length>0?(m_KassaID+"_"):"")+"LANTAZO"+(edMandant.Text.Length>0?("_"+edMandant.Text):"")+ ".json";
+			strLANTAZO_File = (KassaID.Length>0?(KassaID+"_"):"")+"LANTAZO"+(edMandant.Text.Length>0?("_"+edMandant.Text):"")+ ".json";
 			strLANTAZO_File = Path.Combine( LantazoDir, strLANTAZO_File );
 			if ( !File.Exists(strLANTAZO_File))
 			{
@@ -540,11 +540,11 @@ namespace BrineVan
 			// LastUmsatz stays -1 until the first non-TRA, non-STO receipt seeds it, so the
 			// revenue check only starts from the second such receipt.
 			long LastUmsatz=-1;
-			long NextBeleg = 1;
+			long LastBeleg = 1;
 			var LastDate= new DateTime(0);
 			// The expected chain value for the first receipt is derived from the register ID, with
 			// underscores turned into dashes.
-			string verkettung = LANTAZO.sigNaechsterBeleg(m_KassaID.Replace('_', '-'));
+			string verkettung = LANTAZO.sigNaechsterBeleg(KassaID.Replace('_', '-'));
 
 			var depobj = new LANTAZO( edAES.Text.Trim() );
 			listProtokoll.Items.Add(string.Format("    {0} Datensätze", lantazo.Length));
@@ -576,7 +576,7 @@ namespace BrineVan
 				
 				
 				
-				long nextBelegNummer = depobj.BelegNummer;
+				long BelegNummer = depobj.BelegNummer;
 
 				// The chain is compared only once a revenue baseline exists, so leading TRA or STO
 				// receipts are never chain-checked.
@@ -593,10 +593,10 @@ namespace BrineVan
 						if ( depobj2.Umsatz+depobj.SumBetrag - depobj.Umsatz != 0 )
 						{
 							listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Verkettung Umsatzzähler: {3}" , i, depobj2.BelegNummer, depobj2.strBelegDatum, LANTAZO.Ziff2Komm(depobj2.Umsatz) ));
-							listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Verkettung Umsatzzähler: {3}; Sumbeleg {4} <> {5}" , i+1, nextBelegNummer, depobj.strBelegDatum, LANTAZO.Ziff2Komm(depobj.Umsatz), LANTAZO.Ziff2Komm(depobj.SumBetrag), LANTAZO.Ziff2Komm(depobj.Umsatz - depobj2.Umsatz) ));
+							listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Verkettung Umsatzzähler: {3}; Sumbeleg {4} <> {5}" , i+1, BelegNummer, depobj.strBelegDatum, LANTAZO.Ziff2Komm(depobj.Umsatz), LANTAZO.Ziff2Komm(depobj.SumBetrag), LANTAZO.Ziff2Komm(depobj.Umsatz - depobj2.Umsatz) ));
 						
 						}else{
-							listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Verkettung Umsatzzähler: {3}; Sumbeleg {4}" , i+1, nextBelegNummer, depobj.strBelegDatum, LANTAZO.Ziff2Komm(depobj.Umsatz), LANTAZO.Ziff2Komm(depobj.SumBetrag) ));
+							listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Verkettung Umsatzzähler: {3}; Sumbeleg {4}" , i+1, BelegNummer, depobj.strBelegDatum, LANTAZO.Ziff2Komm(depobj.Umsatz), LANTAZO.Ziff2Komm(depobj.SumBetrag) ));
 						
 						}
 						
@@ -604,16 +604,16 @@ namespace BrineVan
 					// A gap is reported only when the number jumps by more than one, e.g. after 7
 					// a receipt 9 is flagged but 8 is not; duplicates and decreasing numbers pass
 					// silently.
-					if ( NextBeleg+1<nextBelegNummer ) 
+					if ( LastBeleg+1<BelegNummer ) 
 					{
-						listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Belegnummer erwartet: {3}" , i+1, nextBelegNummer, depobj.strBelegDatum, NextBeleg+1 ));
+						listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Belegnummer erwartet: {3}" , i+1, BelegNummer, depobj.strBelegDatum, LastBeleg+1 ));
 						
 						listProtokoll.SelectedIndex = listProtokoll.Items.Count - 1;
 					}
 				}
-				if (depobj.KassaID != m_KassaID)
+				if (depobj.KassaID != KassaID)
 				{
-					listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} KassenID: \"{3}\" erwartet: \"{4}\"", i+1, nextBelegNummer, depobj.strBelegDatum, depobj.KassaID, m_KassaID ));
+					listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} KassenID: \"{3}\" erwartet: \"{4}\"", i+1, BelegNummer, depobj.strBelegDatum, depobj.KassaID, KassaID ));
 					listProtokoll.SelectedIndex = listProtokoll.Items.Count - 1;
 				}
 				var d = depobj.BelegDatum;
@@ -621,13 +621,13 @@ namespace BrineVan
 				// receipt is logged.
 				if ( d < LastDate )
 				{
-					listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Belegdatum: \"{3}\" erwartet: > \"{4:yyyy-MM-dd HH:mm:ss}\"", i+1, nextBelegNummer, depobj.strBelegDatum, depobj.strBelegDatum, LastDate ));
+					listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Belegdatum: \"{3}\" erwartet: > \"{4:yyyy-MM-dd HH:mm:ss}\"", i+1, BelegNummer, depobj.strBelegDatum, depobj.strBelegDatum, LastDate ));
 					listProtokoll.SelectedIndex = listProtokoll.Items.Count - 1;
 				}
 				// The chain value for the next receipt comes from the whole cleaned line of this
 				// one, so this must run after all checks that use the old value.
 				verkettung = LANTAZO.sigNaechsterBeleg(line);
-				NextBeleg = nextBelegNummer;
+				LastBeleg = BelegNummer;
 				LastDate = d;
 				
 				// TRA receipts advance the chain, number and date but leave the revenue counter
@@ -649,7 +649,7 @@ namespace BrineVan
 				// 1000 + 250 must equal 1250.
 				if ( LastUmsatz+depobj.SumBetrag!=depobj.Umsatz)
 				{
-					listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Summen: Umsatzzähler: {3} last+Beleg {4} + {5} = {6}" , i+1, nextBelegNummer, depobj.strBelegDatum, LANTAZO.Ziff2Komm(depobj.Umsatz), LANTAZO.Ziff2Komm(LastUmsatz), LANTAZO.Ziff2Komm(depobj.SumBetrag), LANTAZO.Ziff2Komm(LastUmsatz+depobj.SumBetrag)));
+					listProtokoll.Items.Add(string.Format("  Zeile:{0} Beleg: {1}, {2} Summen: Umsatzzähler: {3} last+Beleg {4} + {5} = {6}" , i+1, BelegNummer, depobj.strBelegDatum, LANTAZO.Ziff2Komm(depobj.Umsatz), LANTAZO.Ziff2Komm(LastUmsatz), LANTAZO.Ziff2Komm(depobj.SumBetrag), LANTAZO.Ziff2Komm(LastUmsatz+depobj.SumBetrag)));
 					listProtokoll.SelectedIndex = listProtokoll.Items.Count - 1;
 				}
 				LastUmsatz = depobj.Umsatz;

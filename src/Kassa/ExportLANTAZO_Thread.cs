@@ -108,7 +108,7 @@ namespace Kassa
             return parts.Length > 1 ? parts[0] + "_" + parts[1] : parts[0];
         }
 
-        private void Run(string M, string K, ExportFlags f, FileStamm stamm)
+        private void Run(string strMandant, string strKassaID, ExportFlags f, FileStamm stamm)
         {
             expFiles = new List<string>();
             nGemeldet = 0;
@@ -117,7 +117,7 @@ namespace Kassa
             try
             {
                 string[] arrMonate = (f.arrSrcMonate ?? new string[0]).OrderBy(s => s, StringComparer.Ordinal).ToArray();
-                Report(string.Format("Export: Mandant {0}, Kassen ID {1}", M, K), true);
+                Report(string.Format("Export: Mandant {0}, Kassen ID {1}", strMandant, strKassaID), true);
                 Report(string.Format("    {0} Monate -> {1}", arrMonate.Length, f.strDestPath), true);
                 Directory.CreateDirectory(f.strDestPath);
 
@@ -136,7 +136,7 @@ namespace Kassa
                 ExportBedienerSummen tagKel = f.TagSpaKel ? new ExportBedienerSummen(f.strDestPath, f.SubDirs, false, true, f.EinzelTag, arrSpa, enc) : null;
                 ExportBedienerSummen monKel = f.MonSpaKel ? new ExportBedienerSummen(f.strDestPath, f.SubDirs, true, false, f.EinzelTag, arrSpa, enc) : null;
                 bool bSpa = tagSpa != null || monSpa != null || tagKel != null || monKel != null;
-                bool bLANTAZO = f.LANTAZO && K.Length > 0;
+                bool bLANTAZO = f.LANTAZO && strKassaID.Length > 0;
                 if (f.LANTAZO && !bLANTAZO)
                     Report("    LANTAZO erstellung nicht möglich (keine KassenID)", true);
 
@@ -208,27 +208,27 @@ namespace Kassa
                 }
 
                 if (bLANTAZO)
-                    SchreibeLANTAZO(Path.Combine(f.strDestPath, "LANTAZO", K + "_LANTAZO" + (M.Length > 0 ? "_" + M : "") + ".json"), listJWS);
+                    SchreibeLANTAZO(Path.Combine(f.strDestPath, "LANTAZO", strKassaID + "_LANTAZO" + (strMandant.Length > 0 ? "_" + strMandant : "") + ".json"), listJWS);
                 if (f.LANTAZOCryptoContainer)
                     SchreibeContainer(Path.Combine(f.strDestPath, "LANTAZO",
-                        (K.Length > 0 ? K + "_" : "") + "cryptographicMaterialContainer" + (M.Length > 0 ? "_" + M : "") + ".json"), f);
+                        (strKassaID.Length > 0 ? strKassaID + "_" : "") + "cryptographicMaterialContainer" + (strMandant.Length > 0 ? "_" + strMandant : "") + ".json"), f);
                 if (f.Journal)
-                    SchreibeJournal(Path.Combine(f.strDestPath, "Journal"), K, M, listJournal, f.JournalMonatsDatei);
+                    SchreibeJournal(Path.Combine(f.strDestPath, "Journal"), strKassaID, strMandant, listJournal, f.JournalMonatsDatei);
 
-                det?.Export("Detail", K, M, ref expFiles);
+                det?.Export("Detail", strKassaID, strMandant, ref expFiles);
                 NeueDateien();
-                tagSpa?.Export("TagSparten", K, M, ref expFiles);
-                monSpa?.Export("MonSparten", K, M, ref expFiles);
-                tagKel?.Export("TagBediener", K, M, ref expFiles);
-                monKel?.Export("MonBediener", K, M, ref expFiles);
+                tagSpa?.Export("TagSparten", strKassaID, strMandant, ref expFiles);
+                monSpa?.Export("MonSparten", strKassaID, strMandant, ref expFiles);
+                tagKel?.Export("TagBediener", strKassaID, strMandant, ref expFiles);
+                monKel?.Export("MonBediener", strKassaID, strMandant, ref expFiles);
                 NeueDateien();
 
                 if (f.Bediener)
-                    SchreibeStamm(stamm, f.strDestPath, "Bediener", K, M);
+                    SchreibeStamm(stamm, f.strDestPath, "Bediener", strKassaID, strMandant);
                 if (f.Sparten)
-                    SchreibeStamm(stamm, f.strDestPath, "Sparte", K, M);
+                    SchreibeStamm(stamm, f.strDestPath, "Sparte", strKassaID, strMandant);
                 if (f.PLU)
-                    SchreibeStamm(stamm, f.strDestPath, "PLU", K, M);
+                    SchreibeStamm(stamm, f.strDestPath, "PLU", strKassaID, strMandant);
             }
             catch (Exception ex)
             {
@@ -303,7 +303,7 @@ namespace Kassa
         /// Journal lines as CSV under the journal header (UTF-8 as FileBon writes CSV journals),
         /// one file for the whole range or one per month.
         /// </summary>
-        private void SchreibeJournal(string strDir, string K, string M, List<KeyValuePair<string, List<string>>> listJournal, bool bMonat)
+        private void SchreibeJournal(string strDir, string strKassaID, string strMandant, List<KeyValuePair<string, List<string>>> listJournal, bool bMonat)
         {
             List<KeyValuePair<string, List<string>>> listMonate = listJournal.Where(j => j.Value.Count > 0).ToList();
             if (listMonate.Count == 0)
@@ -323,7 +323,7 @@ namespace Kassa
             }
             foreach (KeyValuePair<string, List<string>> datei in listDateien)
             {
-                string strFile = Path.Combine(strDir, K + "_" + datei.Key + "_Journal_" + M + ".csv");
+                string strFile = Path.Combine(strDir, strKassaID + "_" + datei.Key + "_Journal_" + strMandant + ".csv");
                 using (StreamWriter writer = new StreamWriter(strFile, false, new UTF8Encoding(false)))
                 {
                     writer.WriteLine(FileBon.sBonKopf);
@@ -335,7 +335,7 @@ namespace Kassa
             }
         }
 
-        private void SchreibeStamm(FileStamm stamm, string strDest, string strSection, string K, string M)
+        private void SchreibeStamm(FileStamm stamm, string strDest, string strSection, string strKassaID, string strMandant)
         {
             if (stamm == null)
             {
@@ -344,7 +344,7 @@ namespace Kassa
             }
             string strDir = Path.Combine(strDest, "Stamm");
             Directory.CreateDirectory(strDir);
-            string strFile = Path.Combine(strDir, K + "_" + strSection + "_" + M + ".csv");
+            string strFile = Path.Combine(strDir, strKassaID + "_" + strSection + "_" + strMandant + ".csv");
             int n = stamm.Export(strFile, strSection);
             expFiles.Add(strFile);
             Report(string.Format("    {0} Programm: {1} Einträge", strSection, n), true);

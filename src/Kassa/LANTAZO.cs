@@ -155,15 +155,13 @@ namespace Kassa
 
         public static string[] splitLANTAZO(string strLANTAZO)
         {
-            string[] arrLANTAZO = new string[0];
             // Removes quotes, commas and the escaped '=' sequence, then splits on '.'.
-            arrLANTAZO = strLANTAZO.
+            return strLANTAZO.
                 Trim().
                 Replace("\"", string.Empty).
                 Replace(",", string.Empty).
                 Replace("\\u003d", string.Empty).
                 Split(new char[] { '.' });
-            return arrLANTAZO;
         }
 
         public static string base64urlencode(byte[] arg, Boolean bPad = true)
@@ -329,10 +327,10 @@ namespace Kassa
             if (string.IsNullOrEmpty(sig))
                 return "";
             byte[] sigUTF8 = Encoding.UTF8.GetBytes(sig);
-            byte[] h1;
+            byte[] hash;
             var alg = new SHA256Managed();
-            h1 = alg.ComputeHash(sigUTF8, 0, sigUTF8.Length);
-            return Convert.ToBase64String(h1.Take(8).ToArray());
+            hash = alg.ComputeHash(sigUTF8, 0, sigUTF8.Length);
+            return Convert.ToBase64String(hash.Take(8).ToArray());
         }
         /// <summary>
         /// These accessors read arrLANTAZO directly, so they need a ReadRaw call that got past the

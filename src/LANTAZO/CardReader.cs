@@ -538,16 +538,16 @@ namespace LANTAZO
         {
             String[] Issuer = cert.Issuer.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             String[] Subject = cert.Subject.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            String sss = "";
-            sss += "Version:    " + cert.Version + Environment.NewLine;
-            sss += "Serial:     " + cert.SerialNumber + Environment.NewLine;
-            sss += "Aussteller: " + Environment.NewLine;
-            foreach (String s in Issuer) sss += "     " + s.Trim() + Environment.NewLine;
-            sss += "Antragsteller: " + Environment.NewLine;
-            foreach (String s in Subject) sss += "     " + s.Trim() + Environment.NewLine;
-            sss += "Datum:      " + cert.GetEffectiveDateString() + Environment.NewLine +
+            String sRet = "";
+            sRet += "Version:    " + cert.Version + Environment.NewLine;
+            sRet += "Serial:     " + cert.SerialNumber + Environment.NewLine;
+            sRet += "Aussteller: " + Environment.NewLine;
+            foreach (String s in Issuer) sRet += "     " + s.Trim() + Environment.NewLine;
+            sRet += "Antragsteller: " + Environment.NewLine;
+            foreach (String s in Subject) sRet += "     " + s.Trim() + Environment.NewLine;
+            sRet += "Datum:      " + cert.GetEffectiveDateString() + Environment.NewLine +
                 "Gültig bis: " + cert.GetExpirationDateString() + Environment.NewLine;
-            return sss;
+            return sRet;
         }
         #endregion 
 
@@ -563,10 +563,10 @@ namespace LANTAZO
             strSig = "";
             DateTime now = DateTime.UtcNow;
 
-            Byte[] r = System.Text.Encoding.UTF8.GetBytes(strInput);
+            Byte[] arrInput = System.Text.Encoding.UTF8.GetBytes(strInput);
 
             SHA256Managed sha = new SHA256Managed();
-            Byte[] hash = sha.ComputeHash(r, 0, r.Length);
+            Byte[] hash = sha.ComputeHash(arrInput, 0, arrInput.Length);
 
             APDUCommand SigCommand;
             APDUResponse SigResp = null;
