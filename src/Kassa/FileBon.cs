@@ -60,14 +60,14 @@ namespace Kassa
                 kreis = b.BelegKreis,
                 nr = b.ReNummer,
                 haus = b.THAUS_RC });
-            foreach (var bon in BelegGroup)
+            foreach (var belegZeilen in BelegGroup)
             {
-                List<Bon> lstBon = bon.ToList();
+                List<Bon> lstBon = belegZeilen.ToList();
                 bool bTestText = true;
                 if (filter.strWildcard.Length > 0)
                 {
                     bTestText = false;
-                    foreach ( Bon b in bon )
+                    foreach ( Bon b in belegZeilen )
                     {
                         if ( !b.Junk && filter.IsTextFilter(b))
                         {
@@ -78,7 +78,7 @@ namespace Kassa
                 }
                 if ( beleg.Add( lstBon, filter.zahlArt, false ) && bTestText )
                 {
-                    foreach (Bon zeile in bon)
+                    foreach (Bon zeile in belegZeilen)
                     {
                         if ( !zeile.Junk )
                         {
@@ -122,13 +122,13 @@ namespace Kassa
                 Log("getSparteList (null,{0}) - ungültiger Monat", filter.bTaeglich);
                 return retList;
             }
-            string strDatum = "";
+            string strFilter = "";
             foreach (AbrFilter.FilterText e in Enum.GetValues(typeof(AbrFilter.FilterText)))
             {
-                strDatum = filter.getFilterText(e);
-                if (strDatum.Length > 0 )
+                strFilter = filter.getFilterText(e);
+                if (strFilter.Length > 0 )
                 {
-                    retList.Add(new Bon(strDatum));
+                    retList.Add(new Bon(strFilter));
                 }
             }
             Globals.StammDaten?.WithAll<StammSparte>( "Sparte", (spa) => {
@@ -471,15 +471,15 @@ namespace Kassa
             last = DateTime.Now;
             if (!System.IO.Directory.Exists(FilePfadLFD)) return false;
             string strTyp = "*_" + FileNameEnd;
-            string[] strFileName = Directory.GetFiles(FilePfadLFD, strTyp, SearchOption.TopDirectoryOnly);
-            if (strFileName.Length == 0) return false;
-            if (strFileName.Length != 0)
+            string[] strFileNames = Directory.GetFiles(FilePfadLFD, strTyp, SearchOption.TopDirectoryOnly);
+            if (strFileNames.Length == 0) return false;
+            if (strFileNames.Length != 0)
             {
                 // Letzte Monatsdatei ermitteln
-                Array.Sort(strFileName, StringComparer.InvariantCulture);
-                string strLast = Path.GetFileName(strFileName[strFileName.Length - 1]);
+                Array.Sort(strFileNames, StringComparer.InvariantCulture);
+                string strLast = Path.GetFileName(strFileNames[strFileNames.Length - 1]);
                 string strNow = Path.GetFileName(MonatFileName(Globals.StammDaten.TagEnde, Globals.StammDaten.TagEnde24h, DateTime.Now));
-                Bon lastBon = LastBon(strFileName[strFileName.Length - 1]);
+                Bon lastBon = LastBon(strFileNames[strFileNames.Length - 1]);
                 if (lastBon != null) last = lastBon.BelegDatumUhrzeit;
                 // The comparison covers the first 7 characters of the name, "yyyy_MM", which sort
                 // chronologically as strings.
@@ -508,7 +508,7 @@ namespace Kassa
                 _FileName = FileName;
             }
             string strTyp = "*_" + FileNameEnd;
-            string[] strFileName;
+            string[] strFileNames;
 
             try
             {
@@ -524,16 +524,16 @@ namespace Kassa
                 return "";
             }
 
-            strFileName = Directory.GetFiles(FilePfadLFD, strTyp, SearchOption.TopDirectoryOnly);
-            if (strFileName.Length != 0)
+            strFileNames = Directory.GetFiles(FilePfadLFD, strTyp, SearchOption.TopDirectoryOnly);
+            if (strFileNames.Length != 0)
             {
                 // Letzte Monatsdatei ermitteln
-                Array.Sort(strFileName, StringComparer.InvariantCulture);
+                Array.Sort(strFileNames, StringComparer.InvariantCulture);
 
-                for (int i = strFileName.Length - 1; i >= 0; i--)
+                for (int i = strFileNames.Length - 1; i >= 0; i--)
                 {
-                    if ( String.Compare( strFileName[i], _FileName ) < 0 )
-                        return strFileName[i];
+                    if ( String.Compare( strFileNames[i], _FileName ) < 0 )
+                        return strFileNames[i];
                 }
             }
             return "";
@@ -582,10 +582,10 @@ namespace Kassa
                 // may have ended with an unnumbered line.
                 if ( lastBon != null && lastBon.BelegNummer == 0 )
                 {
-                    Bon nullbon = LastBon(lastMonthFile, LastFilter.BelegNr);
-                    if (nullbon != null)
+                    Bon lastNumBon = LastBon(lastMonthFile, LastFilter.BelegNr);
+                    if (lastNumBon != null)
                     {
-                        lastBon = nullbon;
+                        lastBon = lastNumBon;
                     }
                 }
                 if ( lastBon != null && lastBon.bonArt != Bon.BonArt.none )
@@ -832,7 +832,7 @@ namespace Kassa
                         if (filter.FilePos != 0 && filter.FilePos < reader.BaseStream.Length )
                             reader.BaseStream.Position = filter.FilePos;
                         else
-                            reader.BaseStream.Position = 160;
+                            reader.BaseStream.Position = BinHeaderSize;
                     }
                     while (bIsBinary ? reader.BaseStream.Position < reader.BaseStream.Length : !reader.EndOfStream)
                     {
@@ -843,12 +843,12 @@ namespace Kassa
 
                         if (bIsBinary)
                         {
-                            if ( reader.BaseStream.Length - reader.BaseStream.Position < 400 )
+                            if ( reader.BaseStream.Length - reader.BaseStream.Position < Bon.SatzLaenge )
                                 break;
 
-                            countRead = (int)(reader.BaseStream.Position - 160) / 400;
+                            countRead = (int)(reader.BaseStream.Position - BinHeaderSize) / Bon.SatzLaenge;
 
-                            byte[] data = new byte[400];
+                            byte[] data = new byte[Bon.SatzLaenge];
                             reader.BaseStream.Read(data, 0, data.Length);
 
                             bonArtLine = Bon.bonArtFromRaw(data);
@@ -1307,13 +1307,13 @@ namespace Kassa
             Beleg beleg;
             List<Bon> retList = getSparteList(filter, ref bWrongFilter, out beleg );
 
-            Bon.BonArt BonArt = filter.abrMode == TagMonatAbre.ABR.Monat ? Bon.BonArt.Monat :
+            Bon.BonArt bonArt = filter.abrMode == TagMonatAbre.ABR.Monat ? Bon.BonArt.Monat :
                 filter.abrMode == TagMonatAbre.ABR.Kel ? Bon.BonArt.Kel : Bon.BonArt.Tag;
 
             string sAbrTyp = filter.abrMode == TagMonatAbre.ABR.Monat ? "Monat" :
                 filter.abrMode == TagMonatAbre.ABR.Tag ? "Tag" :
                 (filter.abrMode == TagMonatAbre.ABR.Kel || filter.nBediener > 0) ? "Bediener" : Enum.GetName(typeof(TagMonatAbre.ABR), filter.abrMode);
-            Bon BonHead = new Bon(BonArt, Bon.Zeile.Head, sAbrTyp +
+            Bon BonHead = new Bon(bonArt, Bon.Zeile.Head, sAbrTyp +
                 ( filter.abrMode == TagMonatAbre.ABR.Tag || filter.abrMode == TagMonatAbre.ABR.Monat || filter.abrMode == TagMonatAbre.ABR.Kel ? "Abschluss: " : "Abrechnung: " ) +
                 filter.getFilterDatum(), 0 ) { Bediener = filter.nBediener };
             retList.Insert(0, BonHead);
@@ -1321,7 +1321,7 @@ namespace Kassa
             {
                 if (bon.Sparte == 251)
                     bon.ZeileArt = Bon.Zeile.AbrSum;
-                bon.bonArt = BonArt;
+                bon.bonArt = bonArt;
                 bon.Bediener = filter.nBediener;
             });
             BonList_Sort sortBon = new BonList_Sort(BonList_Sort.Sort.TYP);
@@ -1348,7 +1348,7 @@ namespace Kassa
                 if (nBediener < 0)
                 {
                     StammBediener kel = Globals.StammDaten.getStammKellner( 0 - nBediener, false, true );
-                    Bon AbreList = new Bon(Bon.BonArt.Bar, Bon.Zeile.Info, string.Format( "Abrechnung durch Bediener:\n    {0} - {1}", (0 - nBediener), (kel?.Display ?? "") ), 0 )
+                    Bon infoBon = new Bon(Bon.BonArt.Bar, Bon.Zeile.Info, string.Format( "Abrechnung durch Bediener:\n    {0} - {1}", (0 - nBediener), (kel?.Display ?? "") ), 0 )
                     {
                         bonArt = firstBon.bonArt,
                         KassenID = Globals.StammDaten.KassenID,
@@ -1356,9 +1356,9 @@ namespace Kassa
                         Bediener = firstBon.Bediener,
                         BedienerBon = firstBon.BedienerBon
                     };
-                    AbreList.bereich.Copy(firstBon.bereich);
-                    AbreList.setDate(firstBon.BelegDatumUhrzeit, Globals.StammDaten.TagEnde, Globals.StammDaten.TagEnde24h);
-                    retList.Insert(0, AbreList);
+                    infoBon.bereich.Copy(firstBon.bereich);
+                    infoBon.setDate(firstBon.BelegDatumUhrzeit, Globals.StammDaten.TagEnde, Globals.StammDaten.TagEnde24h);
+                    retList.Insert(0, infoBon);
                 }
                 if ( listeECR != null )
                 {
@@ -1414,8 +1414,8 @@ namespace Kassa
                 // The request is padded to a fixed length and exactly 32 bytes are sent. A command
                 // longer than 32 bytes is cut off.
                 strCmd = strCmd.PadRight(32); // Mindestlänge
-                byte[] name = Encoding.UTF8.GetBytes(strCmd);
-                sStream.Write(name, 0, 32);
+                byte[] arrCmd = Encoding.UTF8.GetBytes(strCmd);
+                sStream.Write(arrCmd, 0, 32);
                 string Error = "";
                 // Kann Exception liefern
                 MemoryStream iStream = FileBonThread.CallServer(Globals.AbrMachineName, sStream, strCmd, ref Error);
@@ -1770,20 +1770,20 @@ namespace Kassa
             }
             try
             {
-                string tmp = "";
+                string strBelegNr = "";
                 if (!bBereich)
                 {
                     strFileName = string.Format("{0:0000}-{1:00}-{2:00} {3}",
                         bonList[0].Year, bonList[0].Month, bonList[0].Day, bonList[0].KassenID);
                     if (bonList[0].BelegNummer > 0 )
                     {
-                        tmp = string.Format("{0:00000000}", bonList[0].BelegNummer);
+                        strBelegNr = string.Format("{0:00000000}", bonList[0].BelegNummer);
                     }
                     else
                     {
-                        tmp = string.Format("{0} {1}", bonList[0].bonArt, bonList[0].strBelegNum);
+                        strBelegNr = string.Format("{0} {1}", bonList[0].bonArt, bonList[0].strBelegNum);
                     }
-                    strFileName += @" Beleg " + tmp + ".csv";
+                    strFileName += @" Beleg " + strBelegNr + ".csv";
                 }
                 else
                 {
@@ -1857,7 +1857,7 @@ namespace Kassa
                     // Only a file that already holds at least a full header is searched for its
                     // last line. For a shorter file EndBon stays the empty default, so numbering
                     // starts from zero.
-                    if (outFile.Length >= 160)
+                    if (outFile.Length >= BinHeaderSize)
                     {
                         // letzten Datensatz lesen
                         if (!bIsBinary)
@@ -1891,7 +1891,7 @@ namespace Kassa
                 // A file shorter than the header is recreated as a new binary journal. Any CSV
                 // content of that length is discarded, and from then on the file is written in
                 // binary.
-                if (outFile.Length < 160)
+                if (outFile.Length < BinHeaderSize)
                 {
                     outFile.Close();
                     outFile = SafeReadWrite.Open(FileName, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -2013,7 +2013,7 @@ namespace Kassa
                                                     // Binary records are indexed by position: (length -
                                                     // 160) / 400. For example, a 1360-byte file holds 3
                                                     // records, so the next index is 3.
-                                                    int nItem = (int)(outFile.Length - 160) / 400;
+                                                    int nItem = (int)(outFile.Length - BinHeaderSize) / Bon.SatzLaenge;
                                                     byte[] bb = SBon.toBinary( nItem );
                                                     outFile.Write(bb, 0, bb.Length);
                                                     outFile.Flush();
@@ -2136,7 +2136,7 @@ namespace Kassa
                     else
                     {
                         // Neuer binärer Block(400 byte)
-                        int nCountBin = (int)(outFile.Length - 160) / 400;
+                        int nCountBin = (int)(outFile.Length - BinHeaderSize) / Bon.SatzLaenge;
                         for (int i = 0; i < bonList.Count; i++)
                         {
                             byte[] bb = bonList[i].toBinary(nCountBin + i);
@@ -2185,7 +2185,7 @@ namespace Kassa
                     iStream.Close();
                     return false;
                 }
-                if (iStream.Length < 560)
+                if (iStream.Length < BinHeaderSize + Bon.SatzLaenge)
                 {
                     Log("FileBon::RemoveLast(" + FileName + ") Keine Daten");
                     iStream.Close();
@@ -2196,13 +2196,13 @@ namespace Kassa
                 int lastbelegnr = -1;
                 int lastbelegkreis = -1;
                 int lastrenr = -1;
-                byte[] dataLine = new byte[400];
-                while (iStream.Position > 160)
+                byte[] dataLine = new byte[Bon.SatzLaenge];
+                while (iStream.Position > BinHeaderSize)
                 {
-                    long pos = iStream.Seek(-400, SeekOrigin.Current);
+                    long pos = iStream.Seek(-Bon.SatzLaenge, SeekOrigin.Current);
                     iStream.Read(dataLine, 0, dataLine.Length);
                     iStream.Seek(pos, SeekOrigin.Begin);
-                    int nItem = (int)(pos - 160) / 400;
+                    int nItem = (int)(pos - BinHeaderSize) / Bon.SatzLaenge;
                     Bon zeile = new Bon();
                     zeile.fromBinary(dataLine, nItem, 0, false, false);
                     if (lastbelegnr < 0)
@@ -2216,7 +2216,7 @@ namespace Kassa
                     // every record shares the key, the loop ends without truncating.
                     if (lastbelegnr != zeile.BelegNummer || lastbelegkreis != zeile.BelegKreis || lastrenr != zeile.ReNummer)
                     {
-                        iStream.SetLength(pos + 400);
+                        iStream.SetLength(pos + Bon.SatzLaenge);
                         break;
                     }
                 }
@@ -2448,17 +2448,17 @@ namespace Kassa
                     bool bIsBinary = IsBinary(iStream, out strVer);
                     bool bV236 = strVer.Equals("2.36.00");
                     bool bV241 = isV241(strVer);
-                    if (bIsBinary) reader.BaseStream.Position = 160;
+                    if (bIsBinary) reader.BaseStream.Position = BinHeaderSize;
 
                     while (bIsBinary ? reader.BaseStream.Position < reader.BaseStream.Length : !reader.EndOfStream)
                     {
                         if (bIsBinary)
                         {
-                            if (reader.BaseStream.Length - reader.BaseStream.Position < 400)
+                            if (reader.BaseStream.Length - reader.BaseStream.Position < Bon.SatzLaenge)
                                 break;
-                            int countRead = (int)(reader.BaseStream.Position - 160) / 400;
+                            int countRead = (int)(reader.BaseStream.Position - BinHeaderSize) / Bon.SatzLaenge;
                             // Beschränktes Pre Filtering ohne besonderen Aufwand
-                            byte[] data = new byte[400];
+                            byte[] data = new byte[Bon.SatzLaenge];
                             reader.BaseStream.Read(data, 0, data.Length);
                             // immer vor Abrechnung
                             if (Bon.bereichArtFromRaw(data) != bereich.art )
@@ -2554,7 +2554,7 @@ namespace Kassa
                     bool bV241 = isV241( strVer );
                     // A file shorter than the header gets a fresh header before anything is read
                     // or written.
-                    if (iStream.Length < 160)
+                    if (iStream.Length < BinHeaderSize)
                     {
                         if (iStream.Length != 0)
                         {
@@ -2564,12 +2564,12 @@ namespace Kassa
                         WriteBinHeader(iStream);
                     }
                     // alle Datensätze einzeln prüfen
-                    int nBinItemCnt = (int)(iStream.Length - 160) / 400;
+                    int nBinItemCnt = (int)(iStream.Length - BinHeaderSize) / Bon.SatzLaenge;
                     // Positionieren hinter Header
-                    iStream.Seek(160, SeekOrigin.Begin);
+                    iStream.Seek(BinHeaderSize, SeekOrigin.Begin);
                     for (int countRead = 0; countRead < nBinItemCnt; countRead++)
                     {
-                        byte[] data = new byte[400];
+                        byte[] data = new byte[Bon.SatzLaenge];
                         iStream.Read(data, 0, data.Length);
                         Bon readBon = new Bon();
                         readBon.fromBinary(data, countRead, 0, bV236, bV241 );
@@ -2662,17 +2662,17 @@ namespace Kassa
             foreach (var eintrag in result)
             {
                 Bon bonTisch = new Bon(Bon.BonArt.Liste, Bon.Zeile.List, "", 0);
-                Bon bonEnd = eintrag.First();
+                Bon firstBon = eintrag.First();
 
-                if ( bonEnd != null )
+                if ( firstBon != null )
                 {
-                    bonTisch.BelegDatumUhrzeit = bonEnd.BelegDatumUhrzeit;
-                    bonTisch.Text = bonEnd.bereich.Name;
+                    bonTisch.BelegDatumUhrzeit = firstBon.BelegDatumUhrzeit;
+                    bonTisch.Text = firstBon.bereich.Name;
 
-                    bonTisch.bereich.Copy(bonEnd.bereich);
+                    bonTisch.bereich.Copy(firstBon.bereich);
                     if (bIgnorePlatz)
                         bonTisch.bereich.Platz = 0;
-                    bonTisch.Bediener = bonEnd.Bediener;
+                    bonTisch.Bediener = firstBon.Bediener;
 
                     bonTisch.FileName = FileName; // !!
                 }
@@ -2774,8 +2774,8 @@ namespace Kassa
             // gleich mit Linq gruppieren
             List<Bon> retArr = new List<Bon>();
 
-            var result2 = tmpList.GroupBy(b => new { rechn = b.BelegNummer, kreis = b.BelegKreis, nr = b.ReNummer, bonlang = b.BelegDatumUhrzeit.Ticks });
-            foreach (var eintrag in result2)
+            var belegGroup = tmpList.GroupBy(b => new { rechn = b.BelegNummer, kreis = b.BelegKreis, nr = b.ReNummer, bonlang = b.BelegDatumUhrzeit.Ticks });
+            foreach (var eintrag in belegGroup)
             {
                 if (!string.IsNullOrEmpty(strTextFilter))
                 {
@@ -2895,18 +2895,18 @@ namespace Kassa
             string str = "";
             strKassaVer = "";
             FileInfo fi = new FileInfo(strFileName);
-            if (fi.Length < 160) return false;
+            if (fi.Length < BinHeaderSize) return false;
             // A trailing partial record, e.g. from an interrupted write, is cut back to the last
             // full 400-byte block before the header is read. Otherwise every later record offset
             // would be wrong.
-            if ((fi.Length - 160) % 400 != 0)
+            if ((fi.Length - BinHeaderSize) % Bon.SatzLaenge != 0)
             {
                 /* Anfuegen an geloeschten Anhang*/
                 using (Stream test = SafeReadWrite.Open(strFileName, FileMode.Open, FileAccess.ReadWrite, FileShare.Read))
                 {
                     // Anzahl voller Bloecke
-                    Int64 nBinItemCnt = (int)(test.Length - 160) / 400;
-                    Int64 nLength = 160 + (nBinItemCnt * 400);
+                    Int64 nBinItemCnt = (int)(test.Length - BinHeaderSize) / Bon.SatzLaenge;
+                    Int64 nLength = BinHeaderSize + (nBinItemCnt * Bon.SatzLaenge);
                     test.SetLength(nLength);
                     test.Flush();
                     test.Close();
@@ -2934,16 +2934,16 @@ namespace Kassa
             strKassaVer = "";
             if (iStream == null ) return false;
             long nFilelen = iStream.Length;
-            if (nFilelen < 160 ) return false;
+            if (nFilelen < BinHeaderSize ) return false;
             // Same truncation to full blocks as the file-name variant. It changes the stream in
             // place, so the caller needs write access.
-            if ((nFilelen - 160) % 400 != 0)
+            if ((nFilelen - BinHeaderSize) % Bon.SatzLaenge != 0)
             {
                 /* Anfuegen an geloeschten Anhang*/
                 {
                     // Anzahl voller Bloecke
-                    Int64 nBinItemCnt = (int)(iStream.Length - 160) / 400;
-                    Int64 nLength = 160 + (nBinItemCnt * 400);
+                    Int64 nBinItemCnt = (int)(iStream.Length - BinHeaderSize) / Bon.SatzLaenge;
+                    Int64 nLength = BinHeaderSize + (nBinItemCnt * Bon.SatzLaenge);
                     iStream.SetLength(nLength);
                     iStream.Flush();
                 }
@@ -3036,25 +3036,25 @@ namespace Kassa
             if (iStream == null)
                 return retBon;
 
-            if ((int)(iStream.Length - 160) / 400 == 0)
+            if ((int)(iStream.Length - BinHeaderSize) / Bon.SatzLaenge == 0)
                 return retBon;
 
             byte[] name = new byte[7];
-            iStream.Seek( ( (long)BinHeadVersion.Length + 1), SeekOrigin.Begin);
+            iStream.Seek( ( BinHeadVersion.Length + 1), SeekOrigin.Begin);
             iStream.Read(name, 0, name.Length);
             string strVer = UTF8Encoding.UTF8.GetString(name);
             bool bV236 = strVer.Equals("2.36.00");
             bool bV241 = isV241( strVer );
-            byte[] dataLine = new byte[400];
+            byte[] dataLine = new byte[Bon.SatzLaenge];
 
             // Letzte Element (Bon)
             iStream.Seek(0, SeekOrigin.End);
-            while (iStream.Position > 160)
+            while (iStream.Position > BinHeaderSize)
             {
-                long pos = iStream.Seek(-400, SeekOrigin.Current);
+                long pos = iStream.Seek(-Bon.SatzLaenge, SeekOrigin.Current);
                 iStream.Read(dataLine, 0, dataLine.Length);
                 iStream.Seek(pos, SeekOrigin.Begin);
-                int nItem = (int)(pos - 160) / 400;
+                int nItem = (int)(pos - BinHeaderSize) / Bon.SatzLaenge;
                 Bon.BonArt lBonArt = Bon.bonArtFromRaw(dataLine);
                 Bon.Zeile lZeile = Bon.zeileArtFromRaw( dataLine, nItem, 1, bV236 );
                 int nLastBelNum = Bon.belegNummerFromRaw(dataLine);
@@ -3181,8 +3181,7 @@ namespace Kassa
         public static Bon FindLastAbre( string strFileName, TagMonatAbre.ABR abrMode, int nBediener, out string strDisplay )
         {
             Bon retBon = null;
-            string strLastDisp = "Keine Abrechnungsdaten";
-            strDisplay = strLastDisp;
+            strDisplay = "Keine Abrechnungsdaten";
             if (strFileName == "")
             {
                 return retBon;
