@@ -536,13 +536,13 @@ namespace Kassa
     {
       // A month closing first runs a day closing, then the month part, unless the user has already
       // closed the dialog.
-      bool b = AbrThreadEinzel(abrMode==ABR.Monat ? ABR.Tag : abrMode,aktMonth,param);
+      bool bOk = AbrThreadEinzel(abrMode==ABR.Monat ? ABR.Tag : abrMode,aktMonth,param);
       if(abrMode == ABR.Monat)
       {
          if(!param.bGui || dlgFortschritt?.IsDisposed == false)
-           b = AbrThreadEinzel(abrMode,aktMonth,param);
+           bOk = AbrThreadEinzel(abrMode,aktMonth,param);
       }
-      return b;
+      return bOk;
     }
 
     /// <summary>
@@ -717,8 +717,8 @@ namespace Kassa
             {
               Globals.KassaLog.InfoFormat("AbrThreadEinzel: Bediener Liste");
               dlgFortschritt?.AddText("Bediener Liste",false);
-              bool b = false;
-              List<BedienerItem> BedienerList = FileBon.getBedienerList(AMF,ref b);
+              bool bWrongFilter = false;
+              List<BedienerItem> BedienerList = FileBon.getBedienerList(AMF,ref bWrongFilter);
               for(int i=0;i < BedienerList.Count;i++)
               {
                 if(BedienerList[i].nBediener == 0)

@@ -124,7 +124,7 @@ namespace Kassa
             if ((bLocal != !IsGlobal(SysProgKey)))
                 return "";
 
-            string s =
+            return
             string.Format("{0};{1};{2}",
                     Index,                                          // int
                     KeyName(SysProgKey),                                   // key -> string
@@ -169,7 +169,6 @@ namespace Kassa
                                 ? ctrlColor.ToString() :
                             Value.ToString()
                 );
-            return s;
         }
         public void fromCSV(string[] str, int off, int[] ind)
         {
