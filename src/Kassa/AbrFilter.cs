@@ -357,13 +357,13 @@ namespace Kassa
 
             // Times compare as HHMM integers, e.g. 14:05 is 1405; both ends are inclusive and
             // minutes are ignored below the minute.
-            int nDiv = (bon.BelegDatumUhrzeit.Hour * 100) + bon.BelegDatumUhrzeit.Minute;
-            int nZeitVon = (ZeitVon.Hour * 100) + ZeitVon.Minute;
-            if (nDiv < nZeitVon)
+            int nBonZeit = (bon.BelegDatumUhrzeit.Hour * 100) + bon.BelegDatumUhrzeit.Minute;
+            int nGrenze = (ZeitVon.Hour * 100) + ZeitVon.Minute;
+            if (nBonZeit < nGrenze)
                 return false;
 
-            nZeitVon = (ZeitBis.Hour * 100) + ZeitBis.Minute;
-            if (nDiv <= nZeitVon)
+            nGrenze = (ZeitBis.Hour * 100) + ZeitBis.Minute;
+            if (nBonZeit <= nGrenze)
                 return true;
 
             return false;

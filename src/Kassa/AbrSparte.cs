@@ -22,7 +22,7 @@ namespace Kassa
             SteuerItemList steList = new SteuerItemList();
             // Presence of any tax line decides the mode, even one with zero quantity that is later
             // skipped.
-            bool bSAry = bonList.Bons.Find(b => b.ZeileArt == Bon.Zeile.SpaSteuer) != null;
+            bool bSpaSteuerExist = bonList.Bons.Find(b => b.ZeileArt == Bon.Zeile.SpaSteuer) != null;
             bonList.Bons.FindAll(b => b.ZeileArt == Bon.Zeile.SpaSteuer && b.Stk > 0).ForEach(b =>
             {
                 steList.AddItem(new SteuerItem(b.MWST, b.mwstTyp, b.BetragGesamt, b.PL_NETTO) { barTyp = b.barTyp });
@@ -38,7 +38,7 @@ namespace Kassa
                 }
 
                 // Sparten-Summe verwenden wenn keine Sparten-Zeilen existieren
-                if (bSAry == false &&
+                if (bSpaSteuerExist == false &&
                     bon.Sparte >= 0 && bon.Sparte < 240 &&
                     bon.KEIN_RKSV_RC == false &&
                     bon.ZeileArt != Bon.Zeile.ZahlArt && bon.ZeileArt != Bon.Zeile.SpaSum &&

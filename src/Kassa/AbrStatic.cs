@@ -65,16 +65,16 @@ namespace Kassa {
             // The list is fetched once, so areas opened after the prompt are not closed.
             if (nSchliessen > 0 && BereichList.Count > 0) {
                 Globals.KassaLog.InfoFormat(String.Format("{0}: {1} Abschuss {2} offene Bereiche", strLogText, (bMonat ? "Monat" : "Tag"), nSchliessen));
-                foreach (Bon Bereich in BereichList) {
-                    BereichStamm = Globals.StammDaten.getStammBereich(Bereich.bereich.art, false);
+                foreach (Bon bereichBon in BereichList) {
+                    BereichStamm = Globals.StammDaten.getStammBereich(bereichBon.bereich.art, false);
                     if ((BereichStamm?.TAGABSCHLUSS ?? true) && !bMonat ||
                         (BereichStamm?.MONABSCHLUSS ?? true) && 
                          bMonat) {
 
-                        if (bediener == null || Bereich.Bediener == bediener.Value || !bediener.bNurEigene(Bereich.bereich.art)) {
+                        if (bediener == null || bereichBon.Bediener == bediener.Value || !bediener.bNurEigene(bereichBon.bereich.art)) {
 
-                            Globals.KassaLog.InfoFormat("          Bereich Abschluss: {0} Bediener {1}", Bereich.bereich.Name, Bereich.Bediener.ToString());
-                            FileBon.BereichAbschliessen(Bereich.bereich, Bereich.Bediener, Globals.StammDaten.VK_Stelle);
+                            Globals.KassaLog.InfoFormat("          Bereich Abschluss: {0} Bediener {1}", bereichBon.bereich.Name, bereichBon.Bediener.ToString());
+                            FileBon.BereichAbschliessen(bereichBon.bereich, bereichBon.Bediener, Globals.StammDaten.VK_Stelle);
                         }
                     }
                 }
@@ -370,7 +370,7 @@ namespace Kassa {
             BelegSumme tmpSumSonstig = new BelegSumme();
             ZahlArtItemList tmpZahlArt = new ZahlArtItemList();
             long nSumGutscheinVK = 0;
-            long nSumUnbar = 0;
+            long nSumVerkauf = 0;
             long nSumZahlArten = 0;
             long nGegeben = 0;
             long nCashBack = 0;
@@ -416,7 +416,7 @@ namespace Kassa {
                         nSumGutscheinVK += b.Betrag(false);
                     }
                     else {
-                        nSumUnbar += b.Betrag(false);
+                        nSumVerkauf += b.Betrag(false);
                     }
 
                 }
@@ -500,7 +500,7 @@ namespace Kassa {
                 b.ZeileArt == Bon.Zeile.Kassa));
                 if (bon != null) {
                     // Wechselgeld / Retourgeld summieren
-                    tmpZahlArt.AddItem(new ZahlArtItem(bon.zahlArt, bon.barTyp, nSumUnbar + nSumGutscheinVK - nSumZahlArten, (bon.ZeileArt == Bon.Zeile.BonEnde ? bon.Text : "")));
+                    tmpZahlArt.AddItem(new ZahlArtItem(bon.zahlArt, bon.barTyp, nSumVerkauf + nSumGutscheinVK - nSumZahlArten, (bon.ZeileArt == Bon.Zeile.BonEnde ? bon.Text : "")));
                 }
             }
 
@@ -833,7 +833,7 @@ namespace Kassa {
             if (STK3KOM && !bon.PL_STK3KOM) {
                 // Addition von stückigem mit Gewichtsartikeln
                 bon.PL_STK3KOM = true;
-                bon.Stk *= (Int32)1000;
+                bon.Stk *= 1000;
             }
             else if (!STK3KOM && bon.PL_STK3KOM) {
                 STK3KOM = true;
@@ -943,9 +943,9 @@ namespace Kassa {
                     }
                 }
                 if (sort == Sort.NAME) {
-                    int temp = a.Name.CompareTo(b.Name);
-                    if (temp != 0) {
-                        return temp;
+                    int nVergleich = a.Name.CompareTo(b.Name);
+                    if (nVergleich != 0) {
+                        return nVergleich;
                     }
                     if (a.PluNummer != b.PluNummer) {
                         return (a.PluNummer - b.PluNummer);

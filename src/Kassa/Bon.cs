@@ -784,8 +784,8 @@ namespace Kassa
             MwstTyp mt;
             if (f(17) != null)
                 mwstTyp = Enum.TryParse(f(17), true, out mt) ? mt : parseEnum.mwstTyp(f(17));
-            if (f(21) != null)
-                bonArt = parseBonArt(f(21));
+            if (f(CSV_BONART) != null)
+                bonArt = parseBonArt(f(CSV_BONART));
             if (f(22) != null)
                 ZeileArt = parseZeileArt(f(22));
             ZahlArt za;

@@ -81,7 +81,7 @@ namespace Kassa
                 }
                 else if (y.ZeileArt == Bon.Zeile.SpaSteuer) {
                     if (x.ZeileArt != Bon.Zeile.SpaSteuer) return -1;
-                    // This branch is reached only when x is not a tax line, so line 75 always
+                    // This branch is reached only when x is not a tax line, so the check above always
                     // returns first and the comparisons after it never run.
                     if (x.mwstTyp != y.mwstTyp) return (int)y.mwstTyp - (int) x.mwstTyp;
                     if (x.MWST != y.MWST) return y.MWST - x.MWST;

@@ -545,13 +545,13 @@ namespace Kassa
         /// </summary>
         int ZwSum(BonListe bons, int nIndexEnd)
         {
-            int id = -1;
+            int nIndex = -1;
             for (int n = 0; n <= nIndexEnd && n < bons.Count; n++)
             {
                 if (bons[n].ZeileArt == Bon.Zeile.ZwSumme)
-                    id = n;
+                    nIndex = n;
             }
-            return id;
+            return nIndex;
         }
 
         /// <summary>
@@ -583,35 +583,35 @@ namespace Kassa
             if (n > nMax)
                 nMax = n;
             BonListe tmpZiel = new BonListe();
-            Bon id = this.Liste.Find(l => l.bonArt == Bon.BonArt.Leer);
-            Bon id2 = Ziel.Find(l => l.bonArt == Bon.BonArt.Leer);
+            Bon bonEigen = this.Liste.Find(l => l.bonArt == Bon.BonArt.Leer);
+            Bon bonZiel = Ziel.Find(l => l.bonArt == Bon.BonArt.Leer);
 
-            if (id != null)
-                tmpZiel.Add(id);
+            if (bonEigen != null)
+                tmpZiel.Add(bonEigen);
             else
-            if (id2 != null)
-                tmpZiel.Add(id2);
-            id = this.Liste.Find(l => l.ZeileArt == Bon.Zeile.Kunde);
-            id2 = Ziel.Find(l => l.ZeileArt == Bon.Zeile.Kunde);
-            if (id != null)
-                tmpZiel.Add(id);
+            if (bonZiel != null)
+                tmpZiel.Add(bonZiel);
+            bonEigen = this.Liste.Find(l => l.ZeileArt == Bon.Zeile.Kunde);
+            bonZiel = Ziel.Find(l => l.ZeileArt == Bon.Zeile.Kunde);
+            if (bonEigen != null)
+                tmpZiel.Add(bonEigen);
             else
-            if (id2 != null)
-                tmpZiel.Add(id2);
-            id = this.Liste.Find(l => l.ZeileArt == Bon.Zeile.Adresse);
-            id2 = Ziel.Find(l => l.ZeileArt == Bon.Zeile.Adresse);
-            if (id != null)
-                tmpZiel.Add(id);
+            if (bonZiel != null)
+                tmpZiel.Add(bonZiel);
+            bonEigen = this.Liste.Find(l => l.ZeileArt == Bon.Zeile.Adresse);
+            bonZiel = Ziel.Find(l => l.ZeileArt == Bon.Zeile.Adresse);
+            if (bonEigen != null)
+                tmpZiel.Add(bonEigen);
             else
-            if (id2 != null)
-                tmpZiel.Add(id2);
-            id = this.Liste.Find(l => l.ZeileArt == Bon.Zeile.Termin);
-            id2 = Ziel.Find(l => l.ZeileArt == Bon.Zeile.Termin);
-            if (id != null)
-                tmpZiel.Add(id);
+            if (bonZiel != null)
+                tmpZiel.Add(bonZiel);
+            bonEigen = this.Liste.Find(l => l.ZeileArt == Bon.Zeile.Termin);
+            bonZiel = Ziel.Find(l => l.ZeileArt == Bon.Zeile.Termin);
+            if (bonEigen != null)
+                tmpZiel.Add(bonEigen);
             else
-            if (id2 != null)
-                tmpZiel.Add(id2);
+            if (bonZiel != null)
+                tmpZiel.Add(bonZiel);
 
             this.Liste.ForEach(b =>
             {
