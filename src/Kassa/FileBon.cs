@@ -362,16 +362,16 @@ namespace Kassa
                                     lagerList.ForEach( l => {
                                             if ( l.Enable )
                                             {
-                                                StammPLU laglPLU = Globals.StammDaten.getStammPLU( l.LagePLU, false, true );
+                                                StammPLU laglPLU = Globals.StammDaten.getStammPLU( l.LagerPLU, false, true );
                                                 DetailItem lDet = retList.Find( 
-                                                    r => r.IsEqual( bon, l.LagePLU, (laglPLU?.Display ?? ""), filter.bTaeglich) );
+                                                    r => r.IsEqual( bon, l.LagerPLU, (laglPLU?.Display ?? ""), filter.bTaeglich) );
                                                 if (lDet == null)
                                                 {
                                                     lDet = new DetailItem
                                                     {
                                                         typ = DetailItem.Typ.Zeile,
                                                         Year = bon.Year, Month = bon.Month, Day = bon.Day,
-                                                        PluNummer = l.LagePLU,
+                                                        PluNummer = l.LagerPLU,
                                                         Stk = ( nBonStk * l.Faktor + 500 ) / 1000,
                                                         STK3KOM = true, SpaNummer = bon.Sparte,
                                                         Name = (laglPLU?.Display ?? ""),
@@ -3386,15 +3386,15 @@ namespace Kassa
                                     lagerList.ForEach( l => {
                                         if ( l.Enable )
                                         {
-                                                StammPLU laglPLU = Globals.StammDaten.getStammPLU( l.LagePLU, false, true );
-                                                LagerItem lDet = retList.Find( r => r.IsEqual( bon, l.LagePLU, ( laglPLU?.Display ?? "" ), filter.bTaeglich ) );
+                                                StammPLU laglPLU = Globals.StammDaten.getStammPLU( l.LagerPLU, false, true );
+                                                LagerItem lDet = retList.Find( r => r.IsEqual( bon, l.LagerPLU, ( laglPLU?.Display ?? "" ), filter.bTaeglich ) );
                                                 if ( lDet == null )
                                                 {
                                                     lDet = new LagerItem
                                                     {
                                                         typ = LagerItem.Typ.Zeile,
                                                         Year = bon.Year, Month = bon.Month, Day = bon.Day,
-                                                        PluNummer = l.LagePLU,
+                                                        PluNummer = l.LagerPLU,
                                                         Anfang = 0, Zugang = 0,
                                                         Abgang = ( nBonStk*l.Faktor + 500 ) / 1000, STK3KOM = true,
                                                         Name = ( laglPLU?.Display ?? "" )

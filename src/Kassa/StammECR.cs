@@ -131,7 +131,7 @@ namespace Kassa
 
         public string lstDisplay;
 
-        public int DruMerchand, DruMWidth;
+        public int DruMerchant, DruMWidth;
 
         public int DruCardHolder, DruCWidth;
 
@@ -177,7 +177,7 @@ namespace Kassa
             lstDisplay = strDisplay;
             ecrTyp = ECRTyp.none;
             DruCardHolder = 0; DruCWidth = 60;
-            DruMerchand = 0; DruMWidth = 60;
+            DruMerchant = 0; DruMWidth = 60;
             strIP = "localhost";
             nPort = 20008;
             strTID = "";
@@ -196,7 +196,7 @@ namespace Kassa
                helper.BitArray(Flags),
                Enum.GetName(typeof(ECRTyp), ecrTyp),
                DruCardHolder, DruCWidth,
-               DruMerchand, DruMWidth,
+               DruMerchant, DruMWidth,
                strIP, nPort, strTID, strPW,
                nCodePage, nTimeout, TIP_Plu
                ));
@@ -277,7 +277,7 @@ namespace Kassa
             off++;
 
             if ((ind[off] >= 0) && (str.Length > ind[off]))
-                DruMerchand = CSV.Int(str[ind[off]], DruMerchand);
+                DruMerchant = CSV.Int(str[ind[off]], DruMerchant);
             off++;
 
             if ((ind[off] >= 0) && (str.Length > ind[off]))
@@ -333,7 +333,7 @@ namespace Kassa
             ecrTyp = oECR.ecrTyp;
             DruCardHolder = oECR.DruCardHolder;
             DruCWidth = oECR.DruCWidth;
-            DruMerchand = oECR.DruMerchand;
+            DruMerchant = oECR.DruMerchant;
             DruMWidth = oECR.DruMWidth;
             strIP = oECR.strIP;
             nPort = oECR.nPort;

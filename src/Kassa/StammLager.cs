@@ -5,7 +5,7 @@ namespace Kassa
 
     #region Lager
     /// <summary>
-    /// Stock link: selling the article PLU books Faktor thousandths of the stock article LagePLU
+    /// Stock link: selling the article PLU books Faktor thousandths of the stock article LagerPLU
     /// (both are article numbers, StammPLU.Value). One article may have several links.
     /// </summary>
     public class StammLager : IStamm, IComparable
@@ -32,7 +32,7 @@ namespace Kassa
         /// <summary>
         /// abgebuchter Lagerartikel
         /// </summary>
-        public int LagePLU;
+        public int LagerPLU;
         /// <summary>
         /// Menge in Tausendstel je verkauftem Stück, 1000 = 1 Stück
         /// </summary>
@@ -165,7 +165,7 @@ namespace Kassa
             _Enable = true;
             _Index = i;
             PLU = 0;
-            LagePLU = 0;
+            LagerPLU = 0;
             Faktor = 1000;
             Exist = true;
         }
@@ -177,7 +177,7 @@ namespace Kassa
                 _Index,
                 _Enable,
                 PLU,
-                LagePLU,
+                LagerPLU,
                 Faktor);
         }
 
@@ -221,7 +221,7 @@ namespace Kassa
             //LagerPLU
             if ((ind[off] >= 0) && (str.Length > ind[off]))
             {
-                LagePLU = CSV.Int(str[ind[off]], LagePLU);
+                LagerPLU = CSV.Int(str[ind[off]], LagerPLU);
             }
 
             off++;
@@ -244,7 +244,7 @@ namespace Kassa
             _Index = s._Index;
             _Enable = s._Enable;
             PLU = s.PLU;
-            LagePLU = s.LagePLU;
+            LagerPLU = s.LagerPLU;
             Faktor = s.Faktor;
         }
 
