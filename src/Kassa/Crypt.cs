@@ -37,10 +37,10 @@ namespace Kassa
         /// <summary> crypt_icm CTR mode </summary>
         public static byte[] crypt_icm(byte[] value, string strIV, string base64Password)
         {
-            byte[] sha256B = System.Text.Encoding.UTF8.GetBytes(strIV);
+            byte[] arrIVText = System.Text.Encoding.UTF8.GetBytes(strIV);
             var sha256M = new SHA256Managed();
             // The IV is the first 16 bytes of SHA-256 over strIV, matching the 128-bit block size.
-            byte[] iv = sha256M.ComputeHash(sha256B).Take(16).ToArray();
+            byte[] iv = sha256M.ComputeHash(arrIVText).Take(16).ToArray();
             // Rounds up to whole blocks: 5 bytes give 1 block, 17 give 2.
             int nBlocks = (value.Length % 16 > 0) ? 1 : 0;
             nBlocks = value.Length / 16 + nBlocks;
@@ -50,12 +50,12 @@ namespace Kassa
 
             // The decoded key must be 16, 24 or 32 bytes long, or CreateEncryptor throws.
             byte[] Pwdkey = base64urldecode(base64Password, true);
-            RijndaelManaged RijndaeSet = new RijndaelManaged
+            RijndaelManaged RijndaelSet = new RijndaelManaged
             {
                 Mode = CipherMode.CBC,
                 Padding = PaddingMode.None,
             };
-            var encryptor = RijndaeSet.CreateEncryptor(Pwdkey, iv);
+            var encryptor = RijndaelSet.CreateEncryptor(Pwdkey, iv);
             MemoryStream MStream = new MemoryStream();
             CryptoStream CStream = new CryptoStream(MStream, encryptor, CryptoStreamMode.Write);
             // Encrypting zeros in CBC yields E(IV), then E of each previous block, as a keystream.
@@ -63,13 +63,13 @@ namespace Kassa
             CStream.Write(inputdata, 0, inputdata.Length);
             CStream.FlushFinalBlock();
             MStream.Position = 0;
-            var returnBytes = new byte[MStream.Length];
-            MStream.Read(returnBytes, 0, returnBytes.Length);
+            var keyStream = new byte[MStream.Length];
+            MStream.Read(keyStream, 0, keyStream.Length);
             CStream.Close();
             MStream.Close();
 
             for (int i = 0; i < value.Length; i++)
-                retvalue[i] = (byte)(returnBytes[i] ^ value[i]);
+                retvalue[i] = (byte)(keyStream[i] ^ value[i]);
             return retvalue;
         }
     }

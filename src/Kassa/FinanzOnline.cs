@@ -139,18 +139,18 @@ ART.Sammelbeleg || art == ART.Kontrollbeleg || art == ART.Kontrollbeleg || art =
       
         public static string Anbieter(string strID, AnbieterSelect s)
         {
-            // Column a is the one searched and b the one returned: FromID maps "AT2" to "Global
-            // Trust (AT2)", FromText maps the label back to "AT2".
-            var a = AnbieterSelect.FromID == s ? 0 : 1;
-            var b = AnbieterSelect.FromID == s ? 1 : 0;
+            // Column nSuche is the one searched and nErgebnis the one returned: FromID maps "AT2"
+            // to "Global Trust (AT2)", FromText maps the label back to "AT2".
+            var nSuche = AnbieterSelect.FromID == s ? 0 : 1;
+            var nErgebnis = AnbieterSelect.FromID == s ? 1 : 0;
             for (int i = 0; i < arrAnbieter.GetLength(0); i++)
             {
-                if (arrAnbieter[i, a] == strID)
-                    return arrAnbieter[i, b];
+                if (arrAnbieter[i, nSuche] == strID)
+                    return arrAnbieter[i, nErgebnis];
             }
             // An unknown code or name falls back to the last row, so new providers must go before
             // the test entry or they become the fallback.
-            return arrAnbieter[arrAnbieter.GetLength(0) - 1, b];
+            return arrAnbieter[arrAnbieter.GetLength(0) - 1, nErgebnis];
         }
     }
 

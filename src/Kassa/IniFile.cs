@@ -25,8 +25,7 @@ namespace Kassa
 
             // The ini file has the program's base name with ".ini" in the same folder, e.g.
             // C:\Till\Kassa.exe gives C:\Till\Kassa.ini.
-            string IniFile = Path.Combine(Path.GetDirectoryName(execFile), Path.GetFileNameWithoutExtension(execFile)) + ".ini";
-            return IniFile;
+            return Path.Combine(Path.GetDirectoryName(execFile), Path.GetFileNameWithoutExtension(execFile)) + ".ini";
         }
         /// <summary>
         /// Prüfen ob eine Section exisitiert
@@ -188,21 +187,21 @@ namespace Kassa
         {
             var castDic = new Dictionary<string, string>();
             // Only public instance fields are turned into entries; properties are skipped.
-            foreach (FieldInfo prop in Vars.GetType().GetFields())
+            foreach (FieldInfo field in Vars.GetType().GetFields())
             {
-                if (prop.IsPublic)
+                if (field.IsPublic)
                 {
-                    object v = prop.GetValue(Vars);
-                    if (prop.FieldType == typeof(System.Drawing.Color))
+                    object v = field.GetValue(Vars);
+                    if (field.FieldType == typeof(System.Drawing.Color))
                     {
                         // A Color is stored by its Name, which is a known colour name or eight hex
                         // digits for other colours, and ParseDict reads both forms back.
-                        castDic.Add(prop.Name, ((Color)v).Name);
+                        castDic.Add(field.Name, ((Color)v).Name);
                     }
                     else
                     {
                         // A null field is stored as an empty string.
-                        castDic.Add(prop.Name, (v ?? string.Empty).ToString());
+                        castDic.Add(field.Name, (v ?? string.Empty).ToString());
                     }
                 }
             }
@@ -217,43 +216,43 @@ namespace Kassa
             // the field unchanged.
             int i = 0;
             long l = 0;
-            foreach (FieldInfo prop in Vars.GetType().GetFields())
+            foreach (FieldInfo field in Vars.GetType().GetFields())
             {
-                if (prop.IsPublic)
+                if (field.IsPublic)
                 {
-                    if (dict.ContainsKey(prop.Name))
+                    if (dict.ContainsKey(field.Name))
                     {
-                        string val = dict[prop.Name];
-                        if (prop.FieldType == typeof(string))
+                        string val = dict[field.Name];
+                        if (field.FieldType == typeof(string))
                         {
-                            prop.SetValue(Vars, val);
+                            field.SetValue(Vars, val);
                         }
-                        else if (prop.FieldType == typeof(int))
+                        else if (field.FieldType == typeof(int))
                         {
                             if (Int32.TryParse(val, out i))
                             {
-                                prop.SetValue(Vars, i);
+                                field.SetValue(Vars, i);
                             }
                         }
-                        else if (prop.FieldType == typeof(long))
+                        else if (field.FieldType == typeof(long))
                         {
                             if (Int64.TryParse(val, out l))
                             {
-                                prop.SetValue(Vars, l);
+                                field.SetValue(Vars, l);
                             }
                         }
-                        else if (prop.FieldType == typeof(bool))
+                        else if (field.FieldType == typeof(bool))
                         {
                             // Only the exact text "True", as bool.ToString writes it, gives true;
                             // anything else, including "true", gives false.
-                            prop.SetValue(Vars, ((string)val == "True"));
+                            field.SetValue(Vars, (val == "True"));
                         }
-                        else if (prop.FieldType == typeof(System.Drawing.Color))
+                        else if (field.FieldType == typeof(System.Drawing.Color))
                         {
                             // Eight hex digits are read as a packed ARGB value, e.g. "ff0098fe".
-                            if (val.Length == 8 && Int32.TryParse(val, NumberStyles.HexNumber, (IFormatProvider)new CultureInfo("en-US"), out i))
+                            if (val.Length == 8 && Int32.TryParse(val, NumberStyles.HexNumber, new CultureInfo("en-US"), out i))
                             {
-                                prop.SetValue(Vars, Color.FromArgb(i));
+                                field.SetValue(Vars, Color.FromArgb(i));
                             }
                             else
                             {
@@ -284,7 +283,7 @@ namespace Kassa
                                             Int32.TryParse(argstrings[i].Substring(argstrings[i].IndexOf('=') + 1), out b);
                                         }
                                     }
-                                    prop.SetValue(Vars, Color.FromArgb(r, g, b));
+                                    field.SetValue(Vars, Color.FromArgb(r, g, b));
                                     continue;
                                 }
                                 // "Color [Red]" is reduced to "Red"; a name Color.FromName does
@@ -293,13 +292,13 @@ namespace Kassa
                                 {
                                     val = val.Substring("Color [".Length, val.Length - "Color [".Length - 1);
                                 }
-                                prop.SetValue(Vars, Color.FromName(val));
+                                field.SetValue(Vars, Color.FromName(val));
                             }
                         }
                     }
                 }
             }
-            return (object)Vars;
+            return Vars;
         }
     }
 

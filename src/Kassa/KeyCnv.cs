@@ -20,14 +20,14 @@ namespace Kassa
         /// </summary>
         public List<string> Modes = null;
 
-        public KeyCnv(Keys win, Boolean bControl, KEY.ID till, string s, string b, List<string> m)
+        public KeyCnv(Keys win, Boolean bControl, KEY.ID till, string strText, string strBeschreibung, List<string> lstModes)
         {
             control = bControl;
             winKey = win;
             tillKey = till;
-            Text = s;
-            Beschreibung = b;
-            Modes = m;
+            Text = strText;
+            Beschreibung = strBeschreibung;
+            Modes = lstModes;
         }
     }
 }

@@ -120,7 +120,6 @@ namespace Kassa
                     hres = Marshal.GetHRForException(eOpen);
                     Message = eOpen.Message;
                     strExcep = eOpen.GetType().ToString();
-                    var stat = eOpen.StackTrace;
                     // Any other HRESULT ends the loop at once, and the call returns null.
                     if ((hres != -2147024864))
                     {

@@ -63,8 +63,7 @@ namespace Kassa
             try
             {
                 // Enum.Parse is case-sensitive here, so "debug" fails and the old level stays.
-                level l = (level)Enum.Parse(typeof(level), strLevel);
-                MaxLevel = l;
+                MaxLevel = (level)Enum.Parse(typeof(level), strLevel);
             }
             catch (Exception ex)
             {
@@ -84,7 +83,7 @@ namespace Kassa
 
             try
             {
-                bool created = false;
+                bool bKopfVorhanden = false;
                 if (File.Exists(strLogFile))
                 {
                     var dateiInfo = new FileInfo(strLogFile);
@@ -101,9 +100,9 @@ namespace Kassa
                     }
                     else
                     {
-                        // created is true only for an existing file that is not rolled over; a new
-                        // or just moved file gets the CSV header written first.
-                        created = true;
+                        // bKopfVorhanden is true only for an existing file that is not rolled over;
+                        // a new or just moved file gets the CSV header written first.
+                        bKopfVorhanden = true;
                     }
                 }
                 else
@@ -112,7 +111,7 @@ namespace Kassa
                     File.Create(strLogFile).Close();
                 }
 
-                if (!created && strCSVHead.Length > 0)
+                if (!bKopfVorhanden && strCSVHead.Length > 0)
                 {
                     SafeReadWrite.Write(strLogFile, strCSVHead, FileShare.Read);
                 }
