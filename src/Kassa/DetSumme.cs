@@ -308,9 +308,9 @@ namespace Kassa
             String strZeitraum = "";
             if (!bMonFile && lst.Count > 1)
             {
-                // The key Year*1000 + Mon*100 + Tag orders correctly because Tag is below 100 and
-                // Mon is below 10 times that step, for example 2024, 3, 15 gives 2024315.
-                var ordered = lst.OrderBy(s => (s.Year * 1000) + (s.Mon * 100) + s.Tag);
+                // The key Year*10000 + Mon*100 + Tag orders by date, for example 2024, 3, 15 gives
+                // 20240315.
+                var ordered = lst.OrderBy(s => (s.Year * 10000) + (s.Mon * 100) + s.Tag);
                 DetSumme first = ordered.First();
                 DetSumme last = ordered.Last();
                 if (EinzelTag != new DateTime())

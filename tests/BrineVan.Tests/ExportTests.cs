@@ -169,6 +169,18 @@ namespace BrineVan.Tests
         }
 
         [Fact]
+        public void Artikel_UeberDenJahreswechsel_DateiVomErstenBisZumLetztenMonat()
+        {
+            TestData.Stamm();
+            DetExport det = new DetExport(strZiel, false, false, new DateTime(), Encoding.UTF8);
+            foreach (DateTime dt in new[] { new DateTime(2025, 1, 2), new DateTime(2024, 12, 30) })
+                det.AddDet(TestData.Beleg(dt, 1250).Bons[0]);
+            List<string> expFiles = new List<string>();
+            det.Export("Detail", TestData.KassenID, "M1", ref expFiles);
+            Assert.Equal(new[] { Path.Combine(strZiel, "Detail", "KASSE-1_2024_12 - 2025_01_Detail_M1.csv") }, expFiles);
+        }
+
+        [Fact]
         public void Summen_Artikel_Sparten_Bediener()
         {
             string lfd = TestData.SchreibeMonat(strLfd, 1250, 990, 1250);
