@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.ComponentModel;
 using System.Data;
-using Kassa;
 using System.Runtime.InteropServices;
 
 namespace Kassa

@@ -1,4 +1,3 @@
-using Kassa;
 using System;
 using System.Drawing;
 using System.IO;
@@ -1201,9 +1200,9 @@ namespace Kassa
             {
                 return ReadStammSystem(strAktSection, ind, ref prg, ref reader);
             }
-            if (strAktSection.Equals("KassaFinanz", StringComparison.InvariantCultureIgnoreCase))
+            if (strAktSection.Equals(StammKassaFO.strSection, StringComparison.InvariantCultureIgnoreCase))
             {
-                return ReadStammSmartCard(strAktSection, ind, ref prg, ref reader);
+                return ReadStammKassaFO(strAktSection, ind, ref prg, ref reader);
             }
             else
             {
@@ -1300,7 +1299,7 @@ namespace Kassa
         /// KassaFinanz entries are keyed by name in column 1. Unlike system entries, the first
         /// occurrence wins and later duplicates are ignored.
         /// </summary>
-        private string ReadStammSmartCard(string strAktSection, int[] ind, ref ProgListElement prg, ref StreamReader reader)
+        private string ReadStammKassaFO(string strAktSection, int[] ind, ref ProgListElement prg, ref StreamReader reader)
         {
             string strLine = string.Empty;
 
@@ -1359,8 +1358,8 @@ namespace Kassa
         }
 
         /// <summary>
-        /// Generic sections: column 0 must parse as a non-negative index. Lines with a non-numeric
-        /// or negative index are skipped. A later line with the same index overwrites the earlier
+        /// Generic sections: column 0 holds the index. Lines with a negative index are skipped, and a
+        /// non-numeric index is read as 0. A later line with the same index overwrites the earlier
         /// entry via Copy.
         /// </summary>
         private string ReadLines(string strAktSection, int[] ind, ref ProgListElement prg, ref StreamReader reader)
