@@ -362,9 +362,9 @@ namespace Kassa
                                     lagerList.ForEach( l => {
                                             if ( l.Enable )
                                             {
-                                                StammPLU laglPLU = Globals.StammDaten.getStammPLU( l.LagerPLU, false, true );
+                                                StammPLU lagerPLU = Globals.StammDaten.getStammPLU( l.LagerPLU, false, true );
                                                 DetailItem lDet = retList.Find( 
-                                                    r => r.IsEqual( bon, l.LagerPLU, (laglPLU?.Display ?? ""), filter.bTaeglich) );
+                                                    r => r.IsEqual( bon, l.LagerPLU, (lagerPLU?.Display ?? ""), filter.bTaeglich) );
                                                 if (lDet == null)
                                                 {
                                                     lDet = new DetailItem
@@ -374,7 +374,7 @@ namespace Kassa
                                                         PluNummer = l.LagerPLU,
                                                         Stk = ( nBonStk * l.Faktor + 500 ) / 1000,
                                                         STK3KOM = true, SpaNummer = bon.Sparte,
-                                                        Name = (laglPLU?.Display ?? ""),
+                                                        Name = (lagerPLU?.Display ?? ""),
                                                         STORNO = bon.TSTOR_RC, HAUS = bon.THAUS_RC,
                                                         TRAINING = bon.TRAIN_RC, bLager = true
                                                     };
@@ -2349,9 +2349,9 @@ namespace Kassa
             int nBedien = 0;
             long nBSum = 0;
             bool bTBLOCK = false;
-            int nBereichStaus = getBereichStatus( bereich, out nBedien, out nBSum, out bTBLOCK );
+            int nBereichStatus = getBereichStatus( bereich, out nBedien, out nBSum, out bTBLOCK );
             nSum = nBSum;
-            if ( nBereichStaus == 0 )
+            if ( nBereichStatus == 0 )
             {
                 // neuer Tisch
                 if (stKel?.KB_NURVORH_TISCH == true && bereich.art == BereichArt.Tisch)
@@ -2374,7 +2374,7 @@ namespace Kassa
             {
                 if (nBediener > 0 && stKel != null )
                 {
-                    if (nBereichStaus > 0 && nBedien != 0 && nBediener != nBedien)
+                    if (nBereichStatus > 0 && nBedien != 0 && nBediener != nBedien)
                     {
                         // nBediener is overwritten with the occupying waiter so the caller can
                         // show who holds the area.
@@ -3386,8 +3386,8 @@ namespace Kassa
                                     lagerList.ForEach( l => {
                                         if ( l.Enable )
                                         {
-                                                StammPLU laglPLU = Globals.StammDaten.getStammPLU( l.LagerPLU, false, true );
-                                                LagerItem lDet = retList.Find( r => r.IsEqual( bon, l.LagerPLU, ( laglPLU?.Display ?? "" ), filter.bTaeglich ) );
+                                                StammPLU lagerPLU = Globals.StammDaten.getStammPLU( l.LagerPLU, false, true );
+                                                LagerItem lDet = retList.Find( r => r.IsEqual( bon, l.LagerPLU, ( lagerPLU?.Display ?? "" ), filter.bTaeglich ) );
                                                 if ( lDet == null )
                                                 {
                                                     lDet = new LagerItem
@@ -3397,7 +3397,7 @@ namespace Kassa
                                                         PluNummer = l.LagerPLU,
                                                         Anfang = 0, Zugang = 0,
                                                         Abgang = ( nBonStk*l.Faktor + 500 ) / 1000, STK3KOM = true,
-                                                        Name = ( laglPLU?.Display ?? "" )
+                                                        Name = ( lagerPLU?.Display ?? "" )
                                                     };
                                                     retList.Add( lDet );
                                                 }

@@ -3415,10 +3415,10 @@ namespace Kassa
                 if (taste.KeyID == KEY.ID.RUN_CMD)
                 {
                     // For command keys only the part before ':' is shown.
-                    int dop = retVal.IndexOf(":");
-                    if (dop >= 0)
+                    int nDoppelpunkt = retVal.IndexOf(":");
+                    if (nDoppelpunkt >= 0)
                     {
-                        retVal = retVal.Substring(0, dop);
+                        retVal = retVal.Substring(0, nDoppelpunkt);
                     }
                 }
             }
